@@ -81,7 +81,9 @@ namespace Log
         Dados,
         Erro,
         Debug,
-        Email
+        Email,
+        Trace,
+        Processo
     }
 
 }

@@ -295,7 +295,7 @@ namespace MiraVia.MySql
                             {
                                 if (tp.Chave != Chave.PK && tp.Chave != Chave.Fk)
                                 {
-                                    query += props[i].Name + "=?, ";
+                                    query += props[i].Name + "=@" + props[i].Name.ToUpper() + ", ";
                                     cmd.Parameters.AddWithValue(props[i].Name.ToUpper(), props[i].GetValue(toInsert));
                                 }
                             }
@@ -477,7 +477,7 @@ namespace MiraVia.MySql
                     {
                         if (tp.Chave == Chave.PK)
                         {
-                            if (tp.Auto == Auto.AutoIncremet && tp.Campo == TipoCampo.Integer)
+                            if (tp.Auto == AutoIncremente.sim && tp.Campo == TipoCampo.Integer)
                             {
                                 trigger = new TriggerAutoIncremet().TriggerAutoIncremet_("TR_"+typeof(T).Name, typeof(T).Name, props[i].Name);
                             }
@@ -540,7 +540,7 @@ namespace MiraVia.MySql
             }
         }
 
-        private bool ExecutExcript(string pScrypt)
+        public bool ExecutExcript(string pScrypt)
         {
             MsgRetorno = "";
             try
@@ -603,12 +603,12 @@ namespace MiraVia.MySql
                 var queryCompleta = query.Substring(0, query.Length - 2) + ") values" +values.Substring(0, values.Length - 2)+")";
                 cmd.CommandText = queryCompleta;
                 int result = cmd.ExecuteNonQuery();
-                Conexao_.FechaConexao(Conn);
+                if (Transaction == null) Conexao_.FechaConexao(Conn);
                 return result;
             }
             catch (Exception ex)
             {
-                Conexao_.FechaConexao(Conn);
+                if (Transaction == null) Conexao_.FechaConexao(Conn);
                 MsgRetorno = ex.Message;
                 CountErro += 1;
                 return -1;
@@ -647,7 +647,7 @@ namespace MiraVia.MySql
                             {
                                 if (tp.Chave != Chave.PK && tp.Chave != Chave.Fk)
                                 {
-                                    query += props[i].Name + "=?, ";
+                                    query += props[i].Name + "=@" + props[i].Name.ToUpper() + ", ";
                                     cmd.Parameters.AddWithValue(props[i].Name.ToUpper(), props[i].GetValue(toInsert));
                                 }
                             }
@@ -670,18 +670,18 @@ namespace MiraVia.MySql
 
                 if (queryWhere.Length < 5)
                 {
-                    Conexao_.FechaConexao(Conn);
+                    if (Transaction == null) Conexao_.FechaConexao(Conn);
                     return -1;
                 }
                 var queryCompleta = query.Substring(0, query.Length - 2) + queryWhere;
                 cmd.CommandText = queryCompleta;
                 int result = cmd.ExecuteNonQuery();
-                Conexao_.FechaConexao(Conn);
+                if (Transaction == null) Conexao_.FechaConexao(Conn);
                 return result;
             }
             catch (Exception ex)
             {           
-                Conexao_.FechaConexao(Conn);
+                if (Transaction == null) Conexao_.FechaConexao(Conn);
                 MsgRetorno = ex.Message;
                 CountErro += 1;
                 return -1;
@@ -723,12 +723,12 @@ namespace MiraVia.MySql
                 var queryCompleta = query.Substring(0, query.Length - 2) + condicao;
                 cmd.CommandText = queryCompleta;
                 int result = cmd.ExecuteNonQuery();
-                Conexao_.FechaConexao(Conn);
+                if (Transaction == null) Conexao_.FechaConexao(Conn);
                 return result;
             }
             catch (Exception ex)
             {
-                Conexao_.FechaConexao(Conn);
+                if (Transaction == null) Conexao_.FechaConexao(Conn);
                 MsgRetorno = ex.Message;
                 CountErro += 1;
                 return -1;
@@ -770,7 +770,7 @@ namespace MiraVia.MySql
                         }
                 }
             }
-            Conexao_.FechaConexao(Conn);
+            if (Transaction == null) Conexao_.FechaConexao(Conn);
             return obj;
         }
 
@@ -830,11 +830,11 @@ namespace MiraVia.MySql
             }
             catch (Exception ex)
             {
-                Conexao_.FechaConexao(Conn);
+                if (Transaction == null) Conexao_.FechaConexao(Conn);
                 MsgRetorno = ex.Message;
                 maxInt = -1;          
             }
-            Conexao_.FechaConexao(Conn);
+            if (Transaction == null) Conexao_.FechaConexao(Conn);
             return maxInt;
         }
     }

@@ -26,13 +26,10 @@ namespace MiraVia.MySql
             return data.CriarTabela<T>();
         }
 
-        /// <summary>
-        /// Always throws after validation.
-        /// </summary>
         public bool ExecutExcript(string pScrypt)
         {
             valida();
-            throw new NotImplementedException();
+            return data.ExecutExcript(pScrypt);
         }
 
         public bool ExisteDados<T>(string condicao)

@@ -35,13 +35,12 @@ namespace MiraVia.Sqlite
             return retorno;
         }
 
-        /// <summary>
-        /// Always throws after validation.
-        /// </summary>
         public bool ExecutExcript(string pScrypt)
         {
             valida();
-            throw new NotImplementedException();
+            var retorno = data.ExecutExcript(pScrypt);
+            Mensagem = data.MsgRetorno;
+            return retorno;
         }
 
         public bool ExisteDados<T>(string condicao)

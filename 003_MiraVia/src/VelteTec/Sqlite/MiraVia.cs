@@ -614,7 +614,7 @@ namespace VelteTec.Sqlite
 
                     foreach (Attribute v in aa)
                     {
-                        if (((Tipo)v).Auto == Auto.Auto && ((Tipo)v).Campo == TipoCampo.Integer)
+                        if (((Tipo)v).Auto == AutoIncremente.sim && ((Tipo)v).Campo == TipoCampo.Integer)
                         {
                             TriggerAutoIncremet trig = new TriggerAutoIncremet();
                             trigger = trig.TriggerAutoIncremet_("TR_" + typeof(T).Name, typeof(T).Name, props[i].Name);
@@ -648,7 +648,7 @@ namespace VelteTec.Sqlite
                             cpos.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ") NOT NULL UNIQUE"));
                         }
 
-                        if (((Tipo)v).Chave == Chave.Comun)
+                        if (((Tipo)v).Chave == Chave.None)
                         {
                             cpos.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ")"));
                         }
@@ -719,7 +719,7 @@ namespace VelteTec.Sqlite
             }
         }
 
-        private bool ExecutExcript(string pScrypt)
+        public bool ExecutExcript(string pScrypt)
         {
             MsgRetorno = "";
             try
