@@ -1,5 +1,5 @@
-using EFMail;
-using EFMail.Security;
+using MimeKit;
+using MailKit.Security;
 using System;
 using System.Collections.Generic;
 using System.IO;

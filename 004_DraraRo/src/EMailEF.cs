@@ -1,8 +1,8 @@
-using EFMail;
-using EFMail.Net;
-using EFMail.Net.Pop3;
-using EFMail.Net.Smtp;
-using EFMail.Security;
+using MimeKit;
+using MailKit.Net;
+using MailKit.Net.Pop3;
+using MailKit.Net.Smtp;
+using MailKit.Security;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -276,7 +276,7 @@ namespace DraraRo
                 };
 
 
-                using (EFMail.Net.Smtp.SmtpClient mc = new EFMail.Net.Smtp.SmtpClient())
+                using (MailKit.Net.Smtp.SmtpClient mc = new MailKit.Net.Smtp.SmtpClient())
                 {
                     mc.Connect(email.servidorSMTP, email.PortaSaida, email.SSL);
                     mc.Authenticate(email.EmailRemtente, Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, email.PassWord));
@@ -334,7 +334,7 @@ namespace DraraRo
                 };
                 email.MessageId = msg.MessageId;
 
-                using (EFMail.Net.Smtp.SmtpClient client = new EFMail.Net.Smtp.SmtpClient())
+                using (MailKit.Net.Smtp.SmtpClient client = new MailKit.Net.Smtp.SmtpClient())
                 {
                     client.Connect(email.servidorSMTP, email.PortaSaida, email.SSL);
                     client.Authenticate(email.EmailRemtente, Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, email.PassWord));

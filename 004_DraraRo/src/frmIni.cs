@@ -207,7 +207,7 @@ namespace DraraRo
                                 // whichever send method ran.
                                 if (!String.IsNullOrWhiteSpace(EMailEF.MensagemErro))
                                 {
-                                    log.Add(EMailEF.MensagemErro ?? "", "email", TipoLog.Error,false);
+                                    log.Add(EMailEF.MensagemErro ?? "", "email", TipoLog.Erro,false);
 
                                 }
                                 log.Add("Email enviado", "monitor", TipoLog.Debug,false);
@@ -250,7 +250,7 @@ namespace DraraRo
                                     }
                                     catch (Exception erro)
                                     {
-                                        log.Add(erro.Message, "Error", TipoLog.Error,false);
+                                        log.Add(erro.Message, "Error", TipoLog.Erro,false);
                                         Erro.Show(erro, "Erro ocorrido", "---");
                                     }
                                 }
@@ -270,7 +270,7 @@ namespace DraraRo
                                     }
                                     catch (Exception erro)
                                     {
-                                        log.Add(erro.Message, "Error", TipoLog.Error,false);
+                                        log.Add(erro.Message, "Error", TipoLog.Erro,false);
 
                                     }
                                 }
@@ -289,7 +289,7 @@ namespace DraraRo
                                 }
                                 catch (Exception erro)
                                 {
-                                    log.Add(erro.Message, "Error", TipoLog.Error,false);
+                                    log.Add(erro.Message, "Error", TipoLog.Erro,false);
 
                                 }
                             }
@@ -308,7 +308,7 @@ namespace DraraRo
                 {
                     // A failure for one file is logged and the loop continues with the next file.
                     // The job file is not deleted.
-                    log.Add(erro.Message, "Error", TipoLog.Error,false);
+                    log.Add(erro.Message, "Error", TipoLog.Erro,false);
 
                 }
                 env = null;

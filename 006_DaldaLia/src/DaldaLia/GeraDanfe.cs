@@ -11,7 +11,6 @@ using DaldaLia.Configs;
 using System.IO;
 using System.ServiceProcess;
 using MiraVia.Sqlite;
-using AtualizaSrv;
 using DaldaLia.Configs.Enums;
 using VelteTec.Sqlite;
 
@@ -157,7 +156,7 @@ namespace DaldaLia
             // With access-key naming the archived event XML is named by the key. Otherwise it is
             // named by number plus series. The prefix keeps cancellation and correction files
             // apart for the same invoice.
-            if(Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == SalvarCom.Chave_Acesso)
+            if(Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == NomeArquivo.Chave_Acesso)
                 Arquivo.copyXML(Config.Instancia.EmpresaSelecionada.ConfNfe.camXML, Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, tipoEvento + xml.chNFe + "-procEventoNFe", DateTime.Parse(xml.dhEvento));
             else
                 Arquivo.copyXML(Config.Instancia.EmpresaSelecionada.ConfNfe.camXML, Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, tipoEvento + xml.numNFe + xml.serie  +"-procEventoNFe", DateTime.Parse(xml.dhEvento));
@@ -166,7 +165,7 @@ namespace DaldaLia
 
             var nomeXml = "";
 
-            if(Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == SalvarCom.Chave_Acesso)
+            if(Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == NomeArquivo.Chave_Acesso)
                 nomeXml = tipoEvento + xml.chNFe + "-procEventoNFe";
             else
                 nomeXml = tipoEvento + Utilitario.removeCaracter(xml.chNFe) + xml.serie + "-procEventoNFe";
@@ -178,7 +177,7 @@ namespace DaldaLia
             // Otherwise it is always shown on screen, whatever the requested type.
             if (!Config.visivel)
             {
-                if (tipo == TipoImpressao.PDF)
+                if (tipo == TipoImpressao.Expot)
                     arrel.Export(camPDF + @"\" + nomeXml);
                 else if (tipo == TipoImpressao.Print)
                 {
@@ -414,19 +413,19 @@ namespace DaldaLia
             var camPDF = Diretorio.CaminhoDANFE(Config.Instancia.EmpresaSelecionada.ConfNfe.camDanfe, (int)Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, xml.ide.dhEmi);
             var copyXml = "";
             var nomeXml = "";
-            if(Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == SalvarCom.Chave_Acesso)
+            if(Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == NomeArquivo.Chave_Acesso)
                 copyXml = Arquivo.copyXML(Config.Instancia.EmpresaSelecionada.ConfNfe.camXML, Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, xml.infNFe.ID.Substring(3, xml.infNFe.ID.Length - 3), xml.ide.dhEmi);
             else
                 copyXml = Arquivo.copyXML(Config.Instancia.EmpresaSelecionada.ConfNfe.camXML, Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, xml.ide.nNF.ToString().PadLeft(9,'0') + "-"+ xml.ide.serie.ToString(), xml.ide.dhEmi);
 
-            if (Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == SalvarCom.Chave_Acesso)
+            if (Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == NomeArquivo.Chave_Acesso)
                 nomeXml = Chave + "-danfe";
             else
                 nomeXml = Utilitario.removeCaracter(xml.ide.nNF.ToString()).PadLeft(9,'0') + "-" + xml.ide.serie.ToString() + "-danfe";
 
             if (!Config.visivel)
             {
-                if (tipo == TipoImpressao.PDF)
+                if (tipo == TipoImpressao.Expot)
                 {
                     // When a PDF of the same name already exists, the new export is saved with a
                     // "Copia-" prefix and the first one is kept.

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DaldaLia.Configs;
+using Enums = DaldaLia.Configs.Enums;
 using DaldaLia.Model;
 using Util;
 
@@ -23,7 +24,7 @@ namespace DaldaLia
         {
             string xNome = "";
             double f;
-            MiraVia miravia;
+            VelteTec.Sqlite.MiraVia miravia;
             string arqXML;
             // The first branch only runs when the recipient has no name; the else branch also runs
             // when dest is null, and there NFCe.dest.CNPJ is read first.
@@ -109,7 +110,7 @@ namespace DaldaLia
                 // it on, never off.
                 var contingencia = Config.Cancelada;
                 // miravia is also used after the using block for the RAZSOCIAL and IMPRESSO writes.
-                miravia = new MiraVia(Config.Instancia.BaseDados);
+                miravia = new VelteTec.Sqlite.MiraVia(Config.Instancia.BaseDados);
                 //verifica se a nota esta cancelada
                 if (miravia.ExisteDados<CANCELADA>("CNPJ='" + EscapaSql(Utilitario.removeCaracter(NFCe.emit.CNPJ)) + "' and chNfe='" + EscapaSql(NFCe.ide.chave) + "'"))
                     contingencia = true;
@@ -156,7 +157,7 @@ namespace DaldaLia
 
                 if (!Config.visivel)
                 {
-                    if (tipo == TipoImpressao.Pdf)
+                    if (tipo == TipoImpressao.Expot)
                     {
                         // When a DANFE with this name already exists, the export goes to a
                         // "Copia-" file, but CopyDanfe below is still given the original file

@@ -83,7 +83,7 @@ namespace DaldaLia
                 Model.RAZSOCIAL emp = new Model.RAZSOCIAL();
                 // Quotes in the CNPJ are doubled because it is concatenated into the filter
                 // string; a null from removeCaracter becomes an empty match.
-                emp = new MiraVia(Configs.Config.Instancia.BaseDados).ReturnUniq<Model.RAZSOCIAL>("cnpj='" + (Utilitario.removeCaracter(read.nfe.cce.CNPJ) ?? "").Replace("'", "''") + "'", true);
+                emp = new VelteTec.Sqlite.MiraVia(Configs.Config.Instancia.BaseDados).ReturnUniq<Model.RAZSOCIAL>("cnpj='" + (Utilitario.removeCaracter(read.nfe.cce.CNPJ) ?? "").Replace("'", "''") + "'", true);
                 Configs.Config.Instancia.CarregaEmpresa(read.nfe.cce.CNPJ);
                 if (emp != null)
                 {
@@ -94,7 +94,7 @@ namespace DaldaLia
             else if (read.nfe.Tipo.Equals(NFTipo.INU))
             {
                 Model.RAZSOCIAL emp = new Model.RAZSOCIAL();
-                emp = new MiraVia(Configs.Config.Instancia.BaseDados).ReturnUniq<Model.RAZSOCIAL>("cnpj='" + (Utilitario.removeCaracter(read.nfe.inutilizacao.CNPJ) ?? "").Replace("'", "''") + "'", true);
+                emp = new VelteTec.Sqlite.MiraVia(Configs.Config.Instancia.BaseDados).ReturnUniq<Model.RAZSOCIAL>("cnpj='" + (Utilitario.removeCaracter(read.nfe.inutilizacao.CNPJ) ?? "").Replace("'", "''") + "'", true);
                 Configs.Config.Instancia.CarregaEmpresa(read.nfe.inutilizacao.CNPJ);
                 if (emp != null)
                 {

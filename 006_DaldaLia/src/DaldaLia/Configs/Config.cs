@@ -134,7 +134,7 @@ namespace DaldaLia.Configs
         /// </summary>
         private void CarregaConfig()
         {
-            Log.Add("Carregando configurações", "Iniciando", global::Log.TipoLog.Info, Debugar);
+            Log.Add("Carregando configurações", "Iniciando", global::Log.TipoLog.Informacao, Debugar);
             if (!File.Exists(CaminhoConfig))
             {
                 return;
@@ -167,10 +167,10 @@ namespace DaldaLia.Configs
                 }
                 catch (Exception ex)
                 {
-                    Log.Add(ex.Message, "ERROR01", global::Log.TipoLog.Info, false);
+                    Log.Add(ex.Message, "ERROR01", global::Log.TipoLog.Informacao, false);
                 }
             }
-            Log.Add("Configurações com sucesso", "Iniciando", global::Log.TipoLog.Info, Debugar);
+            Log.Add("Configurações com sucesso", "Iniciando", global::Log.TipoLog.Informacao, Debugar);
         }
 
         /// <summary>
@@ -252,19 +252,19 @@ namespace DaldaLia.Configs
                             switch (Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText))
                             {
                                 case "None":
-                                    eMailEF.SSL = EFMail.Security.SecureSocketOptions.None;
+                                    eMailEF.SSL = MailKit.Security.SecureSocketOptions.None;
                                     break;
                                 case "Auto":
-                                    eMailEF.SSL = EFMail.Security.SecureSocketOptions.Auto;
+                                    eMailEF.SSL = MailKit.Security.SecureSocketOptions.Auto;
                                     break;
                                 case "SslOnConnect":
-                                    eMailEF.SSL = EFMail.Security.SecureSocketOptions.SslOnConnect;
+                                    eMailEF.SSL = MailKit.Security.SecureSocketOptions.SslOnConnect;
                                     break;
                                 case "StartTls":
-                                    eMailEF.SSL = EFMail.Security.SecureSocketOptions.StartTls;
+                                    eMailEF.SSL = MailKit.Security.SecureSocketOptions.StartTls;
                                     break;
                                 default:
-                                    eMailEF.SSL = EFMail.Security.SecureSocketOptions.StartTlsWhenAvailable;
+                                    eMailEF.SSL = MailKit.Security.SecureSocketOptions.StartTlsWhenAvailable;
                                     break;
                             }
                         }

@@ -18,33 +18,33 @@ namespace DaldaLia.Configs
             try
             {
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Danfe", true);
-                Config.Log.Add("Criado diretorio DANFE", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio DANFE", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Rep", true);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Xml", true);
-                Config.Log.Add("Criado diretorio XML", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio XML", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Conf", true);
-                Config.Log.Add("Criado diretorio Conf", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio Conf", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "LicGer", true);
-                Config.Log.Add("Criado diretorio LicGer", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio LicGer", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Emails", true);
-                Config.Log.Add("Criado diretorio Emails", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio Emails", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Emails" + "\\" + "Enviar", true);
-                Config.Log.Add("Criado diretorio Emails\\Enviar", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio Emails\\Enviar", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Emails" + "\\" + "ErroEnv", true);
-                Config.Log.Add("Criado diretorio Emails\\ErroEnv", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio Emails\\ErroEnv", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Logs", true);
-                Config.Log.Add("Criado diretorio Logs", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio Logs", "Diretorio", Log.TipoLog.Informacao, false);
 
                 VerificaDiretorio(Utilitario.caminhoEXE() + "Data", true);
-                Config.Log.Add("Criado diretorio Data", "Diretorio", Log.TipoLog.Info, false);
+                Config.Log.Add("Criado diretorio Data", "Diretorio", Log.TipoLog.Informacao, false);
             }
             catch (Exception ex)
             {

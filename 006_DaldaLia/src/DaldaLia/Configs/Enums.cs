@@ -80,3 +80,32 @@ namespace DaldaLia.Configs {
     public class ConfNfe : ConfNFeBase {
     }
 }
+
+namespace DaldaLia.Configs.Enums {
+    /// <summary>
+    /// Layout of the dated backup folders; Diretorio.CaminhoDANFE reads it as an int: AnoDiaMes
+    /// gives root\yyyy\MM, AnoMes gives root\yyyyMM.
+    /// </summary>
+    public enum DirArquivos {
+        AnoDiaMes = 0,
+        AnoMes = 1
+    }
+
+    /// <summary>
+    /// How saved files are named; 0 names them by the access key, any other value by number and
+    /// series.
+    /// </summary>
+    public enum NomeArquivo {
+        Chave_Acesso = 0
+    }
+
+    /// <summary>
+    /// Printer choice: the system default, one picked in a dialog, or the one named in the
+    /// settings.
+    /// </summary>
+    public enum Impressora {
+        Padrao = 0,
+        Selecionar,
+        Especifica
+    }
+}

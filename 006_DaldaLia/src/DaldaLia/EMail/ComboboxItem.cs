@@ -1,4 +1,4 @@
-using EFMail.Security;
+using MailKit.Security;
 
 namespace DaldaLia.EMail
 {

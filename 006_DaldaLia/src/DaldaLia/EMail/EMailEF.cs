@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using EFMail.Security;
-using EFMail.Net.Pop3;
-using EFMail.Net;
+using MailKit.Security;
+using MailKit.Net.Pop3;
+using MailKit.Net;
+using MimeKit;
 using System.Windows.Forms;
 using System.Net.Mail;
 using Util;
 using System.Net;
-using EFMail.Net.Smtp;
+using MailKit.Net.Smtp;
 using System.Text;
 using System.Xml;
 using DaldaLia.Configs;
@@ -152,7 +153,7 @@ namespace DaldaLia.EMail
                     Text = "teste"
                 };
 
-                using (var client = new EFMail.Net.Smtp.SmtpClient())
+                using (var client = new MailKit.Net.Smtp.SmtpClient())
                 {
                     client.Connect(email.servidorSMTP, email.PortaSaida, email.SSL);
                     // Authentication passes PassWord through geraDescriptografia.
@@ -206,7 +207,7 @@ namespace DaldaLia.EMail
                 };
                 
                 email.MessageId = message.MessageId;
-                using (var client = new EFMail.Net.Smtp.SmtpClient())
+                using (var client = new MailKit.Net.Smtp.SmtpClient())
                 {
                     client.Connect(email.servidorSMTP, email.PortaSaida, email.SSL);
                     client.Authenticate(email.EmailRemtente, Utilitario.geraDescriptografia(chaveMDEmail, email.PassWord));
@@ -269,9 +270,9 @@ namespace DaldaLia.EMail
                 // removed accounts do not come back.
                 if(listEmail.Count < 1)
                 {
-                    StreamWriter writer = new StreamWriter(Config.Instancia.ConfigEmail);
-                    writer.WriteLine("");
-                    writer.Close();
+                    StreamWriter vazio = new StreamWriter(Config.Instancia.ConfigEmail);
+                    vazio.WriteLine("");
+                    vazio.Close();
                     return;
                 }
 

@@ -22,14 +22,14 @@ namespace DaldaLia.Model
         /// na base de dados 
         /// primaria campo cnpj 
         /// </summary>
-        [Tipo(TipoCampo.Texto, 18)]
+        [Tipo(TipoCampo.Varchar, 18)]
         public string Cnpj { get; set; }
 
         /// <summary>
         /// numero da nota
         /// primaria campo numero
         /// </summary>
-        [Tipo(TipoCampo.Texto, 9)]
+        [Tipo(TipoCampo.Varchar, 9)]
         public string NUMNFE { get; set; }
 
         /// <summary>
@@ -37,28 +37,28 @@ namespace DaldaLia.Model
         /// 135 = Evento registrado e vinculado a NF-e
         /// 136 = Evento registrado, mas não vinculado a NF-e
         /// </summary>
-        [Tipo(TipoCampo.Inteiro, 3)]
+        [Tipo(TipoCampo.Integer, 3)]
         public int cStat { get; set; }
 
         /// <summary>
         /// chave de acesso (44 digitos)
         /// primaria campo chave
         /// </summary>
-        [Tipo(TipoCampo.Texto, 46)]
+        [Tipo(TipoCampo.Varchar, 46)]
         public string chNfe { get; set; }
 
         /// <summary>
         /// tamanho campo 30
         /// descricao do evento
         /// </summary>
-        [Tipo(TipoCampo.Texto, 30)]
+        [Tipo(TipoCampo.Varchar, 30)]
         public string descEvento { get; set; }
 
         /// <summary>
         /// tamanho campo 30
         /// data do evento
         /// </summary>
-        [Tipo(TipoCampo.Texto, 30)]
+        [Tipo(TipoCampo.Varchar, 30)]
         public string dhRegEvento { get; set; }
     }
 }

@@ -22,52 +22,52 @@ namespace DaldaLia.Model
         /// <summary>
         /// tamanho campo 9 numero da nota inmpressa
         /// </summary>
-        [Tipo(TipoCampo.Texto, 9)]
+        [Tipo(TipoCampo.Varchar, 9)]
         public string numero { get; set; }
 
         /// <summary>
         /// tamanho campo 18 assunto do email enviado
         /// usado para atualizar o status do email para lido
         /// </summary>
-        [Tipo(TipoCampo.Texto, 18)]
+        [Tipo(TipoCampo.Varchar, 18)]
         public string IdEmail { get; set; }
 
         /// <summary>
         /// tamanho campo 80 destinatario a nota foi transmitida
         /// </summary>
-        [Tipo(TipoCampo.Texto, 80)]
+        [Tipo(TipoCampo.Varchar, 80)]
         public string nome { get; set; }
 
         /// <summary>
         /// tamanho campo 30 email do destinatario
         /// </summary>
-        [Tipo(TipoCampo.Texto, 30)]
+        [Tipo(TipoCampo.Varchar, 30)]
         public string email { get; set; }
 
         /// <summary>
         /// tamanho campo 7 data do envio do email
         /// </summary>
-        [Tipo(TipoCampo.DATETIME)]
+        [Tipo(TipoCampo.Date)]
         public DateTime data { get; set; }
 
         /// <summary>
         /// tamanho campo 255 caminho do arquivo
         /// pode ser oculto na interface de usuario
         /// </summary>
-        [Tipo(TipoCampo.Texto, 255)]
+        [Tipo(TipoCampo.Varchar, 255)]
         public string camXml { get; set; }
 
         /// <summary>
         /// tamanho campo 255 camimnho da imprensao
         /// </summary>
-        [Tipo(TipoCampo.Texto, 255)]
+        [Tipo(TipoCampo.Varchar, 255)]
         public string camPdf { get; set; }
 
         /// <summary>
         /// tamanho campo 7 data do reenvio do email
         /// campo sem proposito de uso
         /// </summary>
-        [Tipo(TipoCampo.DATETIME)]
+        [Tipo(TipoCampo.Date)]
         public DateTime dataReenvio { get; set; }
 
         /// <summary>
@@ -75,14 +75,14 @@ namespace DaldaLia.Model
         /// 55 para nota eletronica
         /// 65 para nota consumidor
         /// </summary>
-        [Tipo(TipoCampo.Texto, 2)]
+        [Tipo(TipoCampo.Varchar, 2)]
         public string Modelo { get; set; }
 
         /// <summary>
         /// tamanho 2 serie da nota
         /// padrao de 0 a 99
         /// </summary>
-        [Tipo(TipoCampo.Texto, 2)]
+        [Tipo(TipoCampo.Varchar, 2)]
         public string Serie { get; set; }
     }
 }

@@ -20,31 +20,31 @@ namespace DaldaLia.Model
         /// endereco do cnpj do usuario
         /// tamanho de 17 caracteres
         /// </summary>
-        [Tipo(TipoCampo.Texto, 17)]
+        [Tipo(TipoCampo.Varchar, 17)]
         public string CNPJ { get; set; }
 
         /// <summary>
         /// numero da nota impressa
         /// </summary>
-        [Tipo(TipoCampo.Texto, 9)]
+        [Tipo(TipoCampo.Varchar, 9)]
         public string NUMERO { get; set; }
 
         /// <summary>
         /// tamanho 45 codigo da chave da nota
         /// </summary>
-        [Tipo(TipoCampo.Texto, 45)]
+        [Tipo(TipoCampo.Varchar, 45)]
         public string ChvNota { get; set; }
 
         /// <summary>
         /// tamanho 255 codigo do caminho
         /// </summary>
-        [Tipo(TipoCampo.Texto, 255)]
+        [Tipo(TipoCampo.Varchar, 255)]
         public string CAMINHO { get; set; }
 
         /// <summary>
         /// tamanho 10 data da impressão
         /// </summary>
-        [Tipo(TipoCampo.Texto, 10)]
+        [Tipo(TipoCampo.Varchar, 10)]
         public string DATAINC { get; set; }
     }
 }

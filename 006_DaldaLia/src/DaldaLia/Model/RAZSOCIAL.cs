@@ -16,28 +16,28 @@ namespace DaldaLia.Model
         /// cnpj do empreendimento
         /// a cada cnpj do empreendimento ele vai trazer as informacoes de endereco
         /// </summary>
-        [Tipo(TipoCampo.Texto, 17)]
+        [Tipo(TipoCampo.Varchar, 17)]
         public string cnpj { get; set; }
 
         /// <summary>
         /// tamanho campo 12
         /// inscricao estadual do empreendimento, caso tenha
         /// </summary>
-        [Tipo(TipoCampo.Texto, 12)]
+        [Tipo(TipoCampo.Varchar, 12)]
         public string insc { get; set; }
 
         /// <summary>
         /// tamanho campo 100
         /// informacao formatada para imprimir o endereco
         /// </summary>
-        [Tipo(TipoCampo.Texto, 100)]
+        [Tipo(TipoCampo.Varchar, 100)]
         public string end1 { get; set; }
 
         /// <summary>
         /// tamanho campo 255
         /// informacao formatada para imprimir o endereco
         /// </summary>
-        [Tipo(TipoCampo.Texto, 255)]
+        [Tipo(TipoCampo.Varchar, 255)]
         public string end2 { get; set; }
     }
 }

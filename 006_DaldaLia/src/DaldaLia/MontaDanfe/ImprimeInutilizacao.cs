@@ -20,7 +20,7 @@ namespace DaldaLia.MontaDanfe
         /// </summary>
         public static void GeraRelInut(Inutilizacao xml, TipoImpressao tipo)
         {
-            MiraVia base_local = new MiraVia(Config.Instancia.BaseDados);
+            VelteTec.Sqlite.MiraVia base_local = new VelteTec.Sqlite.MiraVia(Config.Instancia.BaseDados);
             string prefix = "";
             Relatorio relatorio = new Relatorio();
             // The template must sit in the Rep folder beside the executable.
@@ -64,19 +64,19 @@ namespace DaldaLia.MontaDanfe
 
                 // The event date picks the destination folder; dhEvento is preferred and
                 // dhRegEvento is used when it is null. Both null makes DateTime.Parse throw.
-                if (Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == Configs.Enums.SalvarCaminho.Chave)
+                if (Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == Configs.Enums.NomeArquivo.Chave_Acesso)
                     Configs.Arquivo.copyXML(Config.Instancia.EmpresaSelecionada.ConfNfe.camXML, Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, prefix + xml.chNFe + "-procEventoNFe", DateTime.Parse(xml.dhEvento  ?? xml.dhRegEvento));
                 else
                     Configs.Arquivo.copyXML(Config.Instancia.EmpresaSelecionada.ConfNfe.camXML, Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, prefix + xml.nNFIni + "-" + xml.nNFFin + xml.serie + "-procEventoNFe", DateTime.Parse(xml.dhEvento  ?? xml.dhRegEvento));
 
                 // The PDF folder uses the same date rule as the XML copy, so both land under
                 // matching dates.
-                string caminhoPDF = Configs.Diretorio.CaminhoDANFE(Config.Instancia.EmpresaSelecionada.ConfNfe.camDanfe, Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, DateTime.Parse(xml.dhEvento  ?? xml.dhRegEvento));
+                string caminhoPDF = Configs.Diretorio.CaminhoDANFE(Config.Instancia.EmpresaSelecionada.ConfNfe.camDanfe, (int)Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, DateTime.Parse(xml.dhEvento  ?? xml.dhRegEvento));
                 string nome = "";
 
                 // The file name follows the same save-by-key or save-by-range setting as the XML
                 // copy.
-                if (Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == Configs.Enums.SalvarCaminho.Chave)
+                if (Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == Configs.Enums.NomeArquivo.Chave_Acesso)
                 {
                     nome = prefix + xml.chNFe + "-procEventoNFe";
                 }
@@ -95,7 +95,7 @@ namespace DaldaLia.MontaDanfe
                 // tipo asks for.
                 if (!Config.visivel)
                 {
-                    if (tipo == TipoImpressao.PDF)
+                    if (tipo == TipoImpressao.Expot)
                         relatorio.Export(caminhoPDF + "\\" + nome);
 
                     else if (tipo == TipoImpressao.Print)
