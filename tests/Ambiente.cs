@@ -22,7 +22,7 @@ namespace Tests
         public static readonly string Exe = Utilitario.caminhoEXE();
         static bool pronto;
 
-        public static string Dados(string nome) => Path.Combine(Exe, "data", nome);
+        public static string Dados(string nome) => Path.Combine(Exe, "amostras", nome);
 
         public static void Prepara()
         {

@@ -444,36 +444,36 @@ namespace EFRel
         }
 
         /// <summary>
-        /// Draws one page on a Graphics whose unit is the millimetre.
+        /// Draws one page; k is the number of the Graphics' units in a millimetre (libgdiplus
+        /// misplaces text under the millimetre page unit, so the scale is applied here).
         /// </summary>
-        private static void Desenha(Graphics g, Pagina pagina)
+        private static void Desenha(Graphics g, Pagina pagina, float k)
         {
-            g.PageUnit = GraphicsUnit.Millimeter;
             foreach (Item item in pagina.Itens)
             {
+                RectangleF area = new RectangleF(item.Area.X * k, item.Area.Y * k, item.Area.Width * k, item.Area.Height * k);
                 if (item.Borda)
                 {
-                    g.DrawRectangle(new Pen(Color.Black, 0.2f), item.Area.X, item.Area.Y, item.Area.Width, item.Area.Height);
+                    g.DrawRectangle(new Pen(Color.Black, 0.2f * k), area.X, area.Y, area.Width, area.Height);
                 }
                 if (item.Imagem != null)
                 {
                     using (var imagem = Image.FromStream(new MemoryStream(item.Imagem)))
                     {
-                        float escala = Math.Min(item.Area.Width / imagem.Width, item.Area.Height / imagem.Height);
-                        g.DrawImage(imagem, item.Area.X, item.Area.Y, imagem.Width * escala, imagem.Height * escala);
+                        float escala = Math.Min(area.Width / imagem.Width, area.Height / imagem.Height);
+                        g.DrawImage(imagem, area.X, area.Y, imagem.Width * escala, imagem.Height * escala);
                     }
                     continue;
                 }
-                using (var fonte = new Font(item.Fonte, item.Tamanho, item.Negrito ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point))
+                using (var fonte = new Font(item.Fonte, item.Tamanho * k / PontosPorMm, item.Negrito ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel))
                 {
-                    var formato = new StringFormat
-                    {
-                        Alignment = item.Alinhamento == "Center" ? StringAlignment.Center : item.Alinhamento == "Right" ? StringAlignment.Far : StringAlignment.Near
-                    };
+                    float linha = AlturaLinha(item) * k;
                     for (int i = 0; i < item.Linhas.Count; i++)
                     {
-                        var linha = new RectangleF(item.Area.X + 1, item.Area.Y + i * AlturaLinha(item), item.Area.Width - 2, AlturaLinha(item) + 1);
-                        g.DrawString(item.Linhas[i], fonte, Brushes.Black, linha, formato);
+                        float largura = g.MeasureString(item.Linhas[i], fonte).Width;
+                        float x = item.Alinhamento == "Center" ? area.X + (area.Width - largura) / 2 :
+                            item.Alinhamento == "Right" ? area.Right - k - largura : area.X + k;
+                        g.DrawString(item.Linhas[i], fonte, Brushes.Black, x, area.Y + i * linha);
                     }
                 }
             }
@@ -518,7 +518,12 @@ namespace EFRel
                 };
                 documento.PrintPage += (s, e) =>
                 {
-                    Desenha(e.Graphics, paginas[indice]);
+                    // The page goes as an image: libgdiplus misplaces text drawn on a printer.
+                    e.Graphics.PageUnit = GraphicsUnit.Display;
+                    using (Bitmap bmp = Imagem(paginas[indice], 200))
+                    {
+                        e.Graphics.DrawImage(bmp, 0, 0, paginas[indice].Largura / 0.254f, paginas[indice].Altura / 0.254f);
+                    }
                     indice++;
                     e.HasMorePages = indice < paginas.Count;
                 };
@@ -526,15 +531,16 @@ namespace EFRel
             }
         }
 
-        private Bitmap Imagem(Pagina pagina)
+        private static Bitmap Imagem(Pagina pagina, float dpi)
         {
-            const float escala = 3.78f;
+            float escala = dpi / 25.4f;
             var bmp = new Bitmap((int)(pagina.Largura * escala), (int)(pagina.Altura * escala));
+            bmp.SetResolution(dpi, dpi);
             using (Graphics g = Graphics.FromImage(bmp))
             {
                 g.Clear(Color.White);
-                g.ScaleTransform(escala / (g.DpiX / 25.4f), escala / (g.DpiY / 25.4f));
-                Desenha(g, pagina);
+                g.PageUnit = GraphicsUnit.Pixel;
+                Desenha(g, pagina, escala);
             }
             return bmp;
         }
@@ -550,7 +556,7 @@ namespace EFRel
                 var painel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.TopDown, WrapContents = false, BackColor = Color.Gray };
                 foreach (Pagina pagina in paginas)
                 {
-                    Bitmap bmp = Imagem(pagina);
+                    Bitmap bmp = Imagem(pagina, 96);
                     painel.Controls.Add(new PictureBox { Image = bmp, Size = bmp.Size, Margin = new Padding(10) });
                 }
                 janela.Controls.Add(painel);

@@ -135,7 +135,7 @@ namespace DaldaLia
                 }
 
                 //caminho do diretorio do danfe
-                string CaminhoDanfe = Diretorio.CaminhoDANFE(Config.Instancia.EmpresaSelecionada.ConfNFCe.camDanfe, (int)Config.Instancia.EmpresaSelecionada.ConfNfe.salvarCaminho, NFCe.ide.dhEmi);
+                string CaminhoDanfe = Diretorio.CaminhoDANFE(Config.Instancia.EmpresaSelecionada.ConfNFCe.camDanfe, (int)Config.Instancia.EmpresaSelecionada.ConfNFCe.salvarCaminho, NFCe.ide.dhEmi);
                 string arqDanfe = "";
                 arqXML = "";
 

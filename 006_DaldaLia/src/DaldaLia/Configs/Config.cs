@@ -201,7 +201,7 @@ namespace DaldaLia.Configs
 
                 xmlemail.LoadXml(
                     Utilitario.geraDescriptografia(
-                        "XXXXXXXX",
+                        EMailEF.chaveMDEmail,
                         arquivo));
                 leitor.Close();
 
@@ -216,25 +216,25 @@ namespace DaldaLia.Configs
                     foreach (XmlNode item in node)
                     {
                         if ("idem".Equals(item.Name))
-                            eMailEF.IdEmail = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.IdEmail = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("remt".Equals(item.Name))
-                            eMailEF.EmailRemtente = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.EmailRemtente = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("ecc".Equals(item.Name))
-                            eMailEF.EmailCC = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.EmailCC = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("nremt".Equals(item.Name))
-                            eMailEF.NameRemetente = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.NameRemetente = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("pas".Equals(item.Name))
-                            eMailEF.PassWord = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.PassWord = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("pore".Equals(item.Name))
-                            eMailEF.PortaEntrada = int.Parse(Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText));
+                            eMailEF.PortaEntrada = int.Parse(Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText));
                         else if ("pors".Equals(item.Name))
-                            eMailEF.PortaSaida = int.Parse(Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText));
+                            eMailEF.PortaSaida = int.Parse(Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText));
                         else if ("spop".Equals(item.Name))
-                            eMailEF.ServidorPop = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.ServidorPop = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("ssai".Equals(item.Name))
-                            eMailEF.servidorSMTP = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.servidorSMTP = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("mssg".Equals(item.Name))
-                            eMailEF.Mensagem = Util.Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText);
+                            eMailEF.Mensagem = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("padrao".Equals(item.Name))
                         {
                             string teste = item.InnerText;
@@ -249,7 +249,7 @@ namespace DaldaLia.Configs
                         else if ("ssl".Equals(item.Name))
                         {
                             // An unknown or empty value falls back to StartTlsWhenAvailable.
-                            switch (Utilitario.geraDescriptografia("XXXXXXXX", item.InnerText))
+                            switch (Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText))
                             {
                                 case "None":
                                     eMailEF.SSL = MailKit.Security.SecureSocketOptions.None;
