@@ -30,6 +30,7 @@ namespace Tests
                 File.Copy(arquivo, Path.Combine(pasta, relativo));
             }
             Directory.CreateDirectory(Path.Combine(pasta, "Conf"));
+            Directory.CreateDirectory(Path.Combine(pasta, "Logs"));
             File.Copy(Path.Combine(Ambiente.Exe, "Conf", "CFIni.ini"), Path.Combine(pasta, "Conf", "CFIni.ini"));
             return pasta;
         }

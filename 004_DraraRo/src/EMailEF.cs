@@ -24,7 +24,7 @@ namespace DraraRo
         /// The same key encrypts both the file and each field in it; changing it makes every saved
         /// file unreadable.
         /// </summary>
-        public const string chaveMDEmail = "CHAVE_CRIPTOGRAFIA_PLACEHOLDER";
+        public const string chaveMDEmail = DaldaLia.EMail.EMailEF.chaveMDEmail;
 
         /// <summary>
         /// Static and shared by all accounts; the send methods append to it and never clear it, so
@@ -229,7 +229,7 @@ namespace DraraRo
                 if (email.EmailCC != null)
                 {
                     if (email.EmailCC.Contains("@"))
-                        msg.Cc.Add(new MailboxAddress(email.EmailCC));
+                        msg.Cc.Add(MailboxAddress.Parse(email.EmailCC));
                 }
 
 
@@ -280,13 +280,13 @@ namespace DraraRo
                 {
                     mc.Connect(email.servidorSMTP, email.PortaSaida, email.SSL);
                     mc.Authenticate(email.EmailRemtente, Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, email.PassWord));
-                    BodyBuilder bodyBuilder = new BodyBuilder();
+                    BodyBuilder bodyBuilder = new BodyBuilder { TextBody = email.Mensagem };
                     if (bodyBuilder.Attachments.Count > 0)
                     {
                         bodyBuilder.Attachments.Clear();
                     }
-                    // With attachments, the body is rebuilt from the BodyBuilder, which has no
-                    // text, so the plain text set above is dropped from the message.
+                    // With attachments, the body is rebuilt from the BodyBuilder, which carries
+                    // the same text.
                     if (email.Anexo != null && email.Anexo.Count > 0)
                     {
                         foreach (string item in email.Anexo)
@@ -478,7 +478,7 @@ namespace DraraRo
             xm.Close();
             sr.Close();
 
-            Msg.Show("Email salvo com sucesso!", "Aviso", Botao.Ok, Icone.OK, true);
+            Msg.Show("Email salvo com sucesso!", "Aviso", Botao.ok, Icone.OK, true);
         }
 
     }

@@ -1,6 +1,6 @@
 using Log;
 using MiraVia;
-using MiraVia.SQL.SQlite;
+using MiraVia.Sqlite;
 using Ninject;
 using System;
 using System.IO;
@@ -15,25 +15,25 @@ namespace DraraRo
     {
 
         public int codigo { get; set; }
-        [Tipo(TipoCampo.Texto, 18)]
+        [Tipo(TipoCampo.Varchar, 18)]
         public string IdEmail { get; set; }
-        [Tipo(TipoCampo.Texto, 9)]
+        [Tipo(TipoCampo.Varchar, 9)]
         public string numero { get; set; }
-        [Tipo(TipoCampo.Texto, 80)]
+        [Tipo(TipoCampo.Varchar, 80)]
         public string nome { get; set; }
-        [Tipo(TipoCampo.Texto, 30)]
+        [Tipo(TipoCampo.Varchar, 30)]
         public string email { get; set; }
-        [Tipo(TipoCampo.Data)]
+        [Tipo(TipoCampo.Date)]
         public DateTime data { get; set; }
-        [Tipo(TipoCampo.Texto, 255)]
+        [Tipo(TipoCampo.Varchar, 255)]
         public string CamPdf { get; set; }
-        [Tipo(TipoCampo.Texto, 255)]
+        [Tipo(TipoCampo.Varchar, 255)]
         public string CamXml { get; set; }
-        [Tipo(TipoCampo.Texto, 2)]
+        [Tipo(TipoCampo.Varchar, 2)]
         public string Modelo { get; set; }
-        [Tipo(TipoCampo.Texto, 2)]
+        [Tipo(TipoCampo.Varchar, 2)]
         public string Serie { get; set; }
-        [Tipo(TipoCampo.Data)]
+        [Tipo(TipoCampo.Date)]
         public DateTime dataReenvio { get; set; }
         public int opcao { get; set; }
 

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Util;
 using MiraVia.Sqlite;
+using DaldaLia;
 
 namespace DraraRo
 {
@@ -44,7 +45,7 @@ namespace DraraRo
             // next tick. Every exit path turns it back on.
             timer1.Enabled = false;
             DirectoryInfo diretorio = new DirectoryInfo(Utilitario.caminhoEXE() + "Emails\\Enviar");
-            FileInfo[] arquivos = diretorio.GetFiles("*.PROC", SearchOption.TopDirectoryOnly);
+            FileInfo[] arquivos = diretorio.GetFiles("*.proc", SearchOption.TopDirectoryOnly);
             if (arquivos.Length < 1)
             { Close(); }
             foreach (FileInfo fi in arquivos)
@@ -240,11 +241,10 @@ namespace DraraRo
                                             System.IO.File.Delete(fi.FullName);
                                         if (System.IO.File.Exists(pathDir))
                                             System.IO.File.Delete(pathDir);
-                                        // The XML path is derived by lowercasing the PDF path and
-                                        // replacing every "pdf" in it, including in folder names.
-                                        // For example, "C:\Nfe\PDF\123.pdf" becomes
-                                        // "c:\nfe\xml\123.xml".
-                                        string pathDirXml = pathDir.ToLower().Replace("pdf", "xml");
+                                        // The XML path is derived by replacing every "pdf" in the
+                                        // PDF path, including in folder names. For example,
+                                        // "C:\Nfe\pdf\123.pdf" becomes "C:\Nfe\xml\123.xml".
+                                        string pathDirXml = pathDir.Replace("pdf", "xml");
                                         if (System.IO.File.Exists(pathDirXml))
                                             System.IO.File.Delete(pathDirXml);
                                     }
