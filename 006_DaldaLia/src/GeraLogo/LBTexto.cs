@@ -41,6 +41,9 @@ namespace GeraLogo
       // Attach the control mover to our 'this' object
       this.comp.Component = this;
 
+      // Mono's text boxes raise no click events unless StandardClick is on, and a click is
+      // what selects the box.
+      this.SetStyle(ControlStyles.StandardClick, true);
       this.ScrollBars = RichTextBoxScrollBars.None;
       this.BorderStyle = BorderStyle.None;
       base.InitLayout();

@@ -157,6 +157,7 @@ namespace GeraLogo
             this.dgwControl.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
             | System.Windows.Forms.AnchorStyles.Right)));
+            this.dgwControl.AllowUserToAddRows = false;
             this.dgwControl.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.dgwControl.ColumnHeadersVisible = false;
             this.dgwControl.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
@@ -170,6 +171,7 @@ namespace GeraLogo
             this.dgwControl.Size = new System.Drawing.Size(117, 210);
             this.dgwControl.TabIndex = 11;
             this.dgwControl.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgwControl_CellClick);
+            this.dgwControl.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dgwControl_CellFormatting);
             this.dgwControl.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.dgwControl_KeyPress);
             // 
             // name

@@ -234,6 +234,17 @@ namespace GeraLogo
             }
         }
 
+        private void dgwControl_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            // Mono's FontConverter fails when the grid gives it no culture, so the font is
+            // shown here by its name and size.
+            if (e.Value is Font fonte)
+            {
+                e.Value = fonte.Name + ", " + fonte.SizeInPoints + "pt";
+                e.FormattingApplied = true;
+            }
+        }
+
         private void Form1_KeyPress(object sender, KeyPressEventArgs e)
         {
 
