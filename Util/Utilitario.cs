@@ -92,7 +92,7 @@ namespace Util
 
         /// <summary>
         /// Reverses geraCriptografia with the same chave. Empty text gives ""; a wrong key or
-        /// text that was not made by geraCriptografia throws a CryptographicException.
+        /// text that was not made by geraCriptografia throws.
         /// </summary>
         public static string geraDescriptografia(string chave, string texto)
         {
@@ -106,10 +106,6 @@ namespace Util
             {
                 aes.Key = Chave(chave);
                 byte[] iv = new byte[aes.BlockSize / 8];
-                if (entrada.Length <= iv.Length)
-                {
-                    throw new CryptographicException("Texto criptografado inválido");
-                }
                 Buffer.BlockCopy(entrada, 0, iv, 0, iv.Length);
                 aes.IV = iv;
                 using (ICryptoTransform cripto = aes.CreateDecryptor())

@@ -56,9 +56,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs acao while a timer closes every window it opens, and returns their titles.
+        /// Runs acao while a timer closes every window it opens, and returns their titles; a
+        /// window that responde answers (returns true for) is left to it.
         /// </summary>
-        public static List<string> FechandoJanelas(Action acao)
+        public static List<string> FechandoJanelas(Action acao, Func<Form, bool> responde = null)
         {
             var titulos = new List<string>();
             using (var timer = new Timer { Interval = 300 })
@@ -68,7 +69,10 @@ namespace Tests
                     foreach (Form f in Application.OpenForms.OfType<Form>().ToList())
                     {
                         titulos.Add(f.Text);
-                        f.Close();
+                        if (responde == null || !responde(f))
+                        {
+                            f.Close();
+                        }
                     }
                 };
                 timer.Start();

@@ -68,12 +68,9 @@ namespace Tests
         public void SemServidorRespondeFalso()
         {
             string pasta = Prepara("2.0.0.0");
-            string servidor = Directory.GetDirectories("/proc").Select(d => Linha(d)).FirstOrDefault(l => l.Contains("pyftpdlib"));
+            string servidor = Programa.Processos().Select(p => p.linha).FirstOrDefault(l => l.Contains("pyftpdlib"));
             Assert.NotNull(servidor);
-            foreach (string d in Directory.GetDirectories("/proc").Where(d => Linha(d).Contains("pyftpdlib")))
-            {
-                Process.GetProcessById(int.Parse(Path.GetFileName(d))).Kill();
-            }
+            Programa.Encerra("pyftpdlib");
             Thread.Sleep(500);
             try
             {
@@ -88,11 +85,6 @@ namespace Tests
                 Thread.Sleep(1500);
             }
             Assert.True(Janela.VerificaVersao(pasta));
-        }
-
-        static string Linha(string processo)
-        {
-            try { return File.ReadAllText(Path.Combine(processo, "cmdline")); } catch (Exception) { return ""; }
         }
 
         [Fact]

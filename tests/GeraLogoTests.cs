@@ -65,8 +65,9 @@ namespace Tests
 
                 form.Refresh();
                 Application.DoEvents();
-                var janelas = SalvandoComo(arquivo, () => Chama(form, "efButtonImg1_Click", form, EventArgs.Empty));
-                Assert.NotEmpty(janelas);
+                var janelas = Ambiente.FechandoJanelas(() => Chama(form, "efButtonImg1_Click", form, EventArgs.Empty),
+                    janela => janela == form || SalvaComo(janela, arquivo));
+                Assert.Contains(janelas, titulo => titulo != form.Text);
             }
             using (var imagem = new Bitmap(new MemoryStream(File.ReadAllBytes(arquivo))))
             {
@@ -78,36 +79,20 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs acao and answers the save dialog it opens with the file name.
+        /// Answers a save dialog with the file name; false for any other window.
         /// </summary>
-        static System.Collections.Generic.List<string> SalvandoComo(string arquivo, Action acao)
+        static bool SalvaComo(Form dialogo, string arquivo)
         {
-            var titulos = new System.Collections.Generic.List<string>();
-            using (var timer = new Timer { Interval = 300 })
+            var controles = Todos(dialogo).ToList();
+            var nome = controles.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+            var salvar = controles.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save" || b.Text.Replace("&", "") == "Salvar");
+            if (nome == null || salvar == null)
             {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form dialogo in Application.OpenForms.OfType<Form>().Where(f => !(f is frmGeraLogo)).ToList())
-                    {
-                        var controles = Todos(dialogo).ToList();
-                        var nome = controles.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-                        var salvar = controles.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save" || b.Text.Replace("&", "") == "Salvar");
-                        titulos.Add(dialogo.Text);
-                        if (nome != null && salvar != null)
-                        {
-                            nome.Text = arquivo;
-                            salvar.PerformClick();
-                        }
-                        else
-                        {
-                            dialogo.Close();
-                        }
-                    }
-                };
-                timer.Start();
-                acao();
+                return false;
             }
-            return titulos;
+            nome.Text = arquivo;
+            salvar.PerformClick();
+            return true;
         }
 
         static System.Collections.Generic.IEnumerable<Control> Todos(Control pai)

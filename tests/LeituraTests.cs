@@ -153,7 +153,6 @@ namespace Tests
             NFE_ semTags = Le("nfce.xml");
             Assert.Equal(DateTime.MinValue, semTags.ide.dhSaiEnt);
             Assert.Equal(0, semTags.Total.ICMSTot.vIPI);
-            Assert.Equal(0, semTags.Total.retTrib.vIRRF);
             Assert.Empty(semTags.cobr.Dup);
             Assert.Empty(semTags.Transp.Vol);
         }

@@ -88,15 +88,10 @@ namespace Tests
 
         static void EsperaTerminar(string pasta, int segundos)
         {
-            for (int i = 0; i < segundos * 2 && Directory.GetDirectories("/proc").Any(d => Linha(d).Contains(pasta)); i++)
+            for (int i = 0; i < segundos * 2 && Programa.Processos().Any(p => p.linha.Contains(pasta)); i++)
             {
                 Thread.Sleep(500);
             }
-        }
-
-        static string Linha(string processo)
-        {
-            try { return File.ReadAllText(Path.Combine(processo, "cmdline")); } catch (Exception) { return ""; }
         }
 
         [Fact]

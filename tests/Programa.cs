@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -56,19 +57,39 @@ namespace Tests
         }
 
         /// <summary>
-        /// Ends the programs still running from pasta, such as a DraraRo that DaldaLia started.
+        /// The command lines (arguments separated by NUL) of the running processes, by id.
         /// </summary>
-        public static void Encerra(string pasta)
+        public static IEnumerable<(int id, string linha)> Processos()
         {
             foreach (string dir in Directory.GetDirectories("/proc"))
             {
+                string linha;
                 try
                 {
-                    string linha = File.ReadAllText(Path.Combine(dir, "cmdline"));
-                    if (linha.Contains(pasta) && int.TryParse(Path.GetFileName(dir), out int pid))
-                    {
-                        Process.GetProcessById(pid).Kill();
-                    }
+                    linha = File.ReadAllText(Path.Combine(dir, "cmdline"));
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+                if (int.TryParse(Path.GetFileName(dir), out int id))
+                {
+                    yield return (id, linha);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends the processes whose command line holds trecho, such as a DraraRo that DaldaLia
+        /// started from a program folder.
+        /// </summary>
+        public static void Encerra(string trecho)
+        {
+            foreach (var processo in Processos().Where(p => p.linha.Contains(trecho)).ToList())
+            {
+                try
+                {
+                    Process.GetProcessById(processo.id).Kill();
                 }
                 catch (Exception)
                 {

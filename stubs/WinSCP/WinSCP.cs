@@ -105,22 +105,10 @@ namespace WinSCP
             }
         }
 
-        private FtpClient Cliente
-        {
-            get
-            {
-                if (cliente == null || !cliente.IsConnected)
-                {
-                    throw new SessionLocalException("A sessão não está aberta");
-                }
-                return cliente;
-            }
-        }
-
         /// <summary>The remote file's content.</summary>
         public Stream GetFile(string remoto)
         {
-            if (!Cliente.DownloadBytes(out byte[] dados, remoto))
+            if (!cliente.DownloadBytes(out byte[] dados, remoto))
             {
                 throw new SessionRemoteException("Arquivo remoto não encontrado: " + remoto);
             }
@@ -132,7 +120,7 @@ namespace WinSCP
             var info = new RemoteDirectoryInfo();
             try
             {
-                info.Files.AddRange(Cliente.GetListing(remoto).Select(i => i.Name));
+                info.Files.AddRange(cliente.GetListing(remoto).Select(i => i.Name));
             }
             catch (FtpException e)
             {
@@ -158,7 +146,7 @@ namespace WinSCP
             foreach (string arquivo in arquivos)
             {
                 string destino = remoto.EndsWith("/") ? remoto + Path.GetFileName(arquivo) : remoto;
-                Transfere(resultado, arquivo, () => Cliente.UploadFile(arquivo, destino, FtpRemoteExists.Overwrite, true));
+                Transfere(resultado, arquivo, () => cliente.UploadFile(arquivo, destino, FtpRemoteExists.Overwrite, true));
                 if (remove && resultado.Transfers.Contains(arquivo))
                 {
                     File.Delete(arquivo);
@@ -181,7 +169,7 @@ namespace WinSCP
             FtpListItem[] itens;
             try
             {
-                itens = Cliente.GetListing(pasta);
+                itens = cliente.GetListing(pasta);
             }
             catch (FtpException e)
             {
@@ -191,10 +179,10 @@ namespace WinSCP
             foreach (FtpListItem item in itens.Where(i => i.Type == FtpObjectType.File && mascara.IsMatch(i.Name)))
             {
                 string destino = local.EndsWith(Path.DirectorySeparatorChar.ToString()) || Directory.Exists(local) ? Path.Combine(local, item.Name) : local;
-                Transfere(resultado, pasta + item.Name, () => Cliente.DownloadFile(destino, pasta + item.Name, FtpLocalExists.Overwrite));
+                Transfere(resultado, pasta + item.Name, () => cliente.DownloadFile(destino, pasta + item.Name, FtpLocalExists.Overwrite));
                 if (remove && resultado.Transfers.Contains(pasta + item.Name))
                 {
-                    Cliente.DeleteFile(pasta + item.Name);
+                    cliente.DeleteFile(pasta + item.Name);
                 }
             }
             return resultado;

@@ -100,45 +100,31 @@ namespace DaldaLia
     }
 
     /// <summary>
-    /// Veículo novo (det/prod/veicProd).
+    /// Veículo novo (det/prod/veicProd); no print reads its fields, so it holds none.
     /// </summary>
     public class veicProd
     {
-        public string chassi;
-        public string xCor;
-        public int anoMod;
-        public int anoFab;
     }
 
     /// <summary>
-    /// Local de retirada or de entrega, when it differs from the parties' addresses.
+    /// Local de retirada; no print reads its fields, so it holds none.
     /// </summary>
-    public class Local : Endereco
-    {
-        public string CNPJ = "";
-        public string CPF = "";
-    }
-
-    public class Retirada : Local
-    {
-    }
-
-    public class Entrega : Local
+    public class Retirada
     {
     }
 
     /// <summary>
-    /// Retenções de tributos (total/retTrib).
+    /// Local de entrega; no print reads its fields, so it holds none.
+    /// </summary>
+    public class Entrega
+    {
+    }
+
+    /// <summary>
+    /// Retenções de tributos (total/retTrib); no print reads its fields, so it holds none.
     /// </summary>
     public struct retTrib
     {
-        public double vRetPIS;
-        public double vRetCOFINS;
-        public double vRetCSLL;
-        public double vBCIRRF;
-        public double vIRRF;
-        public double vBCRetPrev;
-        public double vRetPrev;
     }
 
     /// <summary>

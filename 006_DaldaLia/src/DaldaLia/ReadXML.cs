@@ -9,16 +9,14 @@ namespace DaldaLia
     /// </summary>
     public enum TpResources
     {
-        infNFe, ide, emit, enderEmit, dest, enderDest, det, prod, imposto, ICMSTot, retTrib, transp,
+        infNFe, ide, emit, enderEmit, dest, enderDest, det, prod, imposto, ICMSTot, transp,
         transporta, vol, cobr, fat, dup, pag, detPag, infAdic, compra, exporta, infProt, infNFeSupl,
-        veicProd, retirada, entrega,
         cUF, natOp, indPag, mod, serie, nNF, dhEmi, dhSaiEnt, tpNF, idDest, cMunFG, tpImp, cDV, tpAmb,
         finNFe, indFinal,
         CNPJ, CPF, xNome, xFant, IE, CRT, xLgr, nro, xCpl, xBairro, xMun, UF, CEP, fone, email,
         cProd, xProd, NCM, orig, CST, CSOSN, CFOP, uCom, qCom, vUnCom, vProd, vBC, vICMS, pICMS, vIPI, pIPI,
         vTotTrib, vBCST, vST, vFrete, vSeg, vDesc, vII, vIPIDevol, vPIS, vCOFINS, vOutro, vNF,
-        vRetPIS, vRetCOFINS, vRetCSLL, vBCIRRF, vIRRF, vBCRetPrev, vRetPrev,
-        modFrete, xEnder, qVol, esp, marca, nVol, pesoL, pesoB, chassi, xCor, anoMod, anoFab,
+        modFrete, xEnder, qVol, esp, marca, nVol, pesoL, pesoB,
         nFat, vOrig, vLiq, nDup, dVenc, vDup, tPag, vPag, xPag, tBand, cAut, tpIntegra, vTroco,
         infAdFisco, infCpl, xNEmp, xPed, xCont, UFSaidaPais, xLocExporta, xLocDespacho,
         verAplic, chNFe, dhRecbto, nProt, digVal, cStat, xMotivo, qrCode, urlChave
@@ -80,20 +78,13 @@ namespace DaldaLia
             nfe.dest.email = readValue(dest, TpResources.email);
             LeEndereco(Grupo(dest, TpResources.enderDest), nfe.dest.enderDest);
 
-            LeLocal(Grupo(infNFe, TpResources.retirada), nfe.retirada);
-            LeLocal(Grupo(infNFe, TpResources.entrega), nfe.entrega);
 
             foreach (XmlElement det in infNFe.GetElementsByTagName(TpResources.det.ToString()))
             {
                 LeProduto(det);
             }
-            XmlElement veiculo = Grupo(infNFe, TpResources.veicProd);
-            nfe.veicProd.chassi = readValue(veiculo, TpResources.chassi);
-            nfe.veicProd.xCor = readValue(veiculo, TpResources.xCor);
-            nfe.veicProd.anoMod = readInt32(veiculo, TpResources.anoMod);
-            nfe.veicProd.anoFab = readInt32(veiculo, TpResources.anoFab);
 
-            LeTotais(Grupo(infNFe, TpResources.ICMSTot), Grupo(infNFe, TpResources.retTrib));
+            LeTotais(Grupo(infNFe, TpResources.ICMSTot));
             LeTransporte(Grupo(infNFe, TpResources.transp));
             LeCobranca(Grupo(infNFe, TpResources.cobr));
             LePagamento(Grupo(infNFe, TpResources.pag));
@@ -158,13 +149,6 @@ namespace DaldaLia
             endereco.fone = readValue(ender, TpResources.fone);
         }
 
-        private void LeLocal(XmlElement grupo, Local local)
-        {
-            local.CNPJ = readValue(grupo, TpResources.CNPJ);
-            local.CPF = readValue(grupo, TpResources.CPF);
-            LeEndereco(grupo, local);
-        }
-
         private void LeProduto(XmlElement det)
         {
             XmlElement prod = Grupo(det, TpResources.prod);
@@ -190,7 +174,7 @@ namespace DaldaLia
             });
         }
 
-        private void LeTotais(XmlElement tot, XmlElement ret)
+        private void LeTotais(XmlElement tot)
         {
             nfe.Total.ICMSTot.vBC = readDouble(tot, TpResources.vBC);
             nfe.Total.ICMSTot.vICMS = readDouble(tot, TpResources.vICMS);
@@ -208,13 +192,6 @@ namespace DaldaLia
             nfe.Total.ICMSTot.vOutro = readDouble(tot, TpResources.vOutro);
             nfe.Total.ICMSTot.vNF = readDouble(tot, TpResources.vNF);
             nfe.Total.ICMSTot.vTotTrib = readDouble(tot, TpResources.vTotTrib);
-            nfe.Total.retTrib.vRetPIS = readDouble(ret, TpResources.vRetPIS);
-            nfe.Total.retTrib.vRetCOFINS = readDouble(ret, TpResources.vRetCOFINS);
-            nfe.Total.retTrib.vRetCSLL = readDouble(ret, TpResources.vRetCSLL);
-            nfe.Total.retTrib.vBCIRRF = readDouble(ret, TpResources.vBCIRRF);
-            nfe.Total.retTrib.vIRRF = readDouble(ret, TpResources.vIRRF);
-            nfe.Total.retTrib.vBCRetPrev = readDouble(ret, TpResources.vBCRetPrev);
-            nfe.Total.retTrib.vRetPrev = readDouble(ret, TpResources.vRetPrev);
         }
 
         private void LeTransporte(XmlElement transp)
