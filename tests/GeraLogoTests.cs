@@ -63,10 +63,23 @@ namespace Tests
                 Assert.Null(tela.Controls["text1"]);
                 Assert.Equal(new object[] { "text2" }, cbbComp.Items.Cast<object>());
 
+                string azul = Path.Combine(Path.GetTempPath(), "azul_" + Guid.NewGuid().ToString("N") + ".png");
+                using (var imagem = new Bitmap(48, 32))
+                {
+                    using (Graphics g = Graphics.FromImage(imagem))
+                    {
+                        g.Clear(Color.Blue);
+                    }
+                    imagem.Save(azul, System.Drawing.Imaging.ImageFormat.Png);
+                }
+                Ambiente.FechandoJanelas(() => Chama(form, "btnImage_Click", form, EventArgs.Empty),
+                    janela => janela == form || Responde(janela, azul, "Open", "Abrir"));
+                Assert.NotNull(tela.Controls["img0"]);
+
                 form.Refresh();
                 Application.DoEvents();
                 var janelas = Ambiente.FechandoJanelas(() => Chama(form, "efButtonImg1_Click", form, EventArgs.Empty),
-                    janela => janela == form || SalvaComo(janela, arquivo));
+                    janela => janela == form || Responde(janela, arquivo, "Save", "Salvar"));
                 Assert.Contains(janelas, titulo => titulo != form.Text);
             }
             using (var imagem = new Bitmap(new MemoryStream(File.ReadAllBytes(arquivo))))
@@ -75,23 +88,25 @@ namespace Tests
                 Color amarelo = imagem.GetPixel(140, 30);
                 Assert.Equal(Color.Yellow.ToArgb(), amarelo.ToArgb());
                 Assert.Equal(Color.White.ToArgb(), imagem.GetPixel(250, 100).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), imagem.GetPixel(50, 70).ToArgb());
             }
         }
 
         /// <summary>
-        /// Answers a save dialog with the file name; false for any other window.
+        /// Answers a file dialog with the file name and the button named by botoes; false for any
+        /// other window.
         /// </summary>
-        static bool SalvaComo(Form dialogo, string arquivo)
+        static bool Responde(Form dialogo, string arquivo, params string[] botoes)
         {
             var controles = Todos(dialogo).ToList();
             var nome = controles.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-            var salvar = controles.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save" || b.Text.Replace("&", "") == "Salvar");
-            if (nome == null || salvar == null)
+            var botao = controles.OfType<Button>().FirstOrDefault(b => botoes.Contains(b.Text.Replace("&", "")));
+            if (nome == null || botao == null)
             {
                 return false;
             }
             nome.Text = arquivo;
-            salvar.PerformClick();
+            botao.PerformClick();
             return true;
         }
 

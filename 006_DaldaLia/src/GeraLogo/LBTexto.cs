@@ -54,6 +54,7 @@ namespace GeraLogo
       // Stores this box in the Tag of its container's parent, so the surrounding editor can find
       // the selected element.
       this.Parent.Controls.Owner.Parent.Tag = this;
+      this.Focus();
       base.OnMouseClick(e);
       this.BringToFront();
     }

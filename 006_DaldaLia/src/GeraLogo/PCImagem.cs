@@ -51,6 +51,7 @@ namespace GeraLogo
     {
       // Marks this picture as the selected element on the editor, the same way the text box does.
       this.Parent.Controls.Owner.Parent.Tag = this;
+      this.Focus();
       base.OnMouseClick(e);
       this.BringToFront();
     }
@@ -69,7 +70,7 @@ namespace GeraLogo
       int destY = 0;
 
       // Zero or negative sizes make the Bitmap constructor throw.
-      Bitmap bmPhoto = new Bitmap(largura, altura, PixelFormat.Format24bppRgb);
+      Bitmap bmPhoto = new Bitmap(largura, altura);
       bmPhoto.SetResolution(imgFoto.HorizontalResolution, imgFoto.VerticalResolution);
 
       Graphics grPhoto = Graphics.FromImage(bmPhoto);
