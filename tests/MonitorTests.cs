@@ -124,7 +124,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MailKitPelaContaDoIdmailOuPelaPadrao()
+        public void DoisMonitoresMailKitPelaContaDoIdmailOuPelaPadrao()
         {
             string pasta = Programa.Pasta();
             try
@@ -134,7 +134,10 @@ namespace Tests
                 string paraVendas = Unico("vendas"), paraPadrao = Unico("padrao");
                 Fila(pasta, "job1", "000000123", Ambiente.Cnpj, paraVendas);
                 Fila(pasta, "job2", "124", "11111111000111", paraPadrao);
+                // Two monitors started at once on one folder: the second exits, each job goes once.
+                var outro = System.Threading.Tasks.Task.Run(() => Programa.Executa(pasta, "DraraRo.exe", 90));
                 Assert.Equal(0, Programa.Executa(pasta, "DraraRo.exe", 90));
+                Assert.Equal(0, outro.Result);
 
                 MimeMessage vendas = Mensagens(paraVendas).Single();
                 Assert.Equal("Nota Fiscal Eletrônica 123 - vendas", vendas.Subject);
