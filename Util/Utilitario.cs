@@ -46,7 +46,8 @@ namespace Util
         /// <summary>
         /// Each '#' of the mask takes the next character of valor; other mask characters are
         /// copied while characters remain. "##.###.###/####-##" with "12345678000195" gives
-        /// "12.345.678/0001-95". A null valor gives "".
+        /// "12.345.678/0001-95". A separator with only spaces before it becomes a space, so a
+        /// space-padded "     4821" with "###.###.###" gives "     4.821". A null valor gives "".
         /// </summary>
         public static string FormataString(string mascara, string valor)
         {
@@ -63,7 +64,7 @@ namespace Util
                 {
                     break;
                 }
-                sb.Append(c == '#' ? valor[posicao++] : c);
+                sb.Append(c == '#' ? valor[posicao++] : sb.Length > 0 && sb.ToString().Trim().Length == 0 ? ' ' : c);
             }
             return sb.ToString();
         }

@@ -31,6 +31,7 @@ namespace Tests
                 return;
             }
             pronto = true;
+            Directory.CreateDirectory(Pasta);
             foreach (string pasta in new[] { "Data", "Emails", "Conf", "LicGer", "Logs" })
             {
                 if (Directory.Exists(Path.Combine(Exe, pasta)))

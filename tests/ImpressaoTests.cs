@@ -78,6 +78,11 @@ namespace Tests
                 Assert.Contains(esperado, texto);
             }
             Assert.DoesNotContain("Sem valor fiscal", texto);
+            Assert.Contains("RESERVADO AO FISCO", texto);
+            foreach (string configuracao in new[] { "Digest", "CST separado", "Coluna código" })
+            {
+                Assert.DoesNotContain(configuracao, texto);
+            }
             Assert.True(File.Exists(Path.Combine(Ambiente.Pasta, "xml", "2024", "03", Chave + "-nfe.xml")));
             Assert.True(Banco().ExisteDados<RAZSOCIAL>("CNPJ='" + Ambiente.Cnpj + "'"));
             Assert.Equal("000001234", Banco().ReturnUniq<IMPRESSO>("CHVNOTA='" + Chave + "'").NUMERO);
@@ -103,12 +108,40 @@ namespace Tests
         [Fact]
         public void NFCeEmPdfNaPastaDoAnoMesENomePeloNumero()
         {
-            Imprime("nfce.xml", TipoImpressao.Expot);
+            string nfce = Path.Combine(Ambiente.Pasta, "nfce.xml");
+            File.WriteAllText(nfce, File.ReadAllText(Ambiente.Dados("nfce.xml")).Replace("<dest><CPF>12345678909</CPF>", "<dest><CPF>12345678909</CPF><xNome>Maria Consumidora</xNome>"
+                + "<enderDest><xLgr>Rua das Acacias</xLgr><nro>10</nro><xBairro>Centro</xBairro><xMun>Curitiba</xMun><UF>PR</UF><CEP>80010000</CEP><fone>4133334444</fone></enderDest>"));
+            ConfNFCe conf = Config.Instancia.ListEmp.Single().ConfNFCe;
+            conf.LarguraPapel = 58;
+            conf.MargemDireita = 2;
+            try
+            {
+                Imprime(nfce, TipoImpressao.Expot);
+            }
+            finally
+            {
+                conf.LarguraPapel = 80;
+                conf.MargemDireita = 0;
+            }
             string pdf = Path.Combine(Ambiente.Pasta, "nfcedanfe", "202403", "000000056-2-danfe.pdf");
             string texto = TextoPdf(pdf);
-            foreach (string esperado in new[] { "Cafe torrado 500g", "24,90", "CONSUMIDOR CPF: 12345678909", "Dinheiro*Vale da casa*", "41240312345678000195650020000000561876543214", "Cópia não autorizada" })
+            foreach (string esperado in new[] { "24,90", "Dinheiro*Vale da casa*", "41240312345678000195650020000000561876543214", "Cópia não autorizada" })
             {
                 Assert.Contains(esperado, texto);
+            }
+            // The item and the consumer once, no settings printed, and a 58 mm page that holds
+            // every word inside its right margin with no word over another.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(texto, "Cafe torrado 500g"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(texto, "CONSUMIDOR CPF: 12345678909 Maria Consumidora Rua das Acacias"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(texto, "Maria Consumidora"));
+            Assert.DoesNotContain("Papel", texto);
+            using (PdfDocument documento = PdfDocument.Open(pdf))
+            {
+                var pagina = documento.GetPage(1);
+                Assert.Equal(58, pagina.Width * 25.4 / 72, 1);
+                var palavras = pagina.GetWords().Select(p => p.BoundingBox).ToList();
+                Assert.All(palavras, p => Assert.True(p.Right <= pagina.Width - 2 * 72 / 25.4 + 1));
+                Assert.DoesNotContain(palavras, p => palavras.Any(q => q != p && p.Left < q.Right && q.Left < p.Right && p.Bottom < q.Top && q.Bottom < p.Top));
             }
             Assert.True(File.Exists(Path.Combine(Ambiente.Pasta, "nfcexml", "202403", "000000056-2-nfe.xml")));
             Assert.True(Banco().ExisteDados<IMPRESSO>("NUMERO='000000056'"));
@@ -154,8 +187,10 @@ namespace Tests
         {
             string saida = Environment.GetEnvironmentVariable("CUPS_PDF_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             var antes = Directory.Exists(saida) ? Directory.GetFiles(saida).ToList() : new List<string>();
-            Config.Instancia.EmpresaSelecionada.ConfNfe.confImp = Impressora.Padrao;
-            Imprime("nfe.xml", TipoImpressao.Print);
+            Config.Instancia.ListEmp.Single().ConfNfe.confImp = Impressora.Padrao;
+            string paisagem = Path.Combine(Ambiente.Pasta, "paisagem.xml");
+            File.WriteAllText(paisagem, File.ReadAllText(Ambiente.Dados("nfe.xml")).Replace("<tpImp>1</tpImp>", "<tpImp>2</tpImp>"));
+            Imprime(paisagem, TipoImpressao.Print);
             string novo = null;
             for (int i = 0; i < 60 && novo == null; i++)
             {
@@ -166,7 +201,7 @@ namespace Tests
             Thread.Sleep(1000);
             using (PdfDocument pdf = PdfDocument.Open(novo))
             {
-                Assert.Equal(1, pdf.NumberOfPages);
+                Assert.All(pdf.GetPages(), pagina => Assert.True(pagina.Width > pagina.Height && pagina.Rotation.Value == 0));
             }
         }
 
@@ -208,9 +243,11 @@ namespace Tests
             string pasta = Path.Combine(Ambiente.Pasta, "marcas");
             Directory.CreateDirectory(pasta);
             string homologacao = Path.Combine(pasta, "homologacao.xml");
-            File.WriteAllText(homologacao, File.ReadAllText(Ambiente.Dados("nfe.xml")).Replace("<tpAmb>1</tpAmb><finNFe>", "<tpAmb>2</tpAmb><finNFe>"));
+            File.WriteAllText(homologacao, File.ReadAllText(Ambiente.Dados("nfe.xml")).Replace("<tpAmb>1</tpAmb><finNFe>", "<tpAmb>2</tpAmb><finNFe>")
+                .Replace("000001234", "000000907").Replace("<nNF>1234</nNF>", "<nNF>907</nNF>"));
             Imprime(homologacao, TipoImpressao.Expot);
-            string texto = TextoPdf(Danfe("2024", "03", Chave + "-danfe.pdf"));
+            string texto = TextoPdf(Danfe("2024", "03", Chave.Replace("000001234", "000000907") + "-danfe.pdf"));
+            Assert.Contains("Nº 907 SÉRIE", texto);
             Assert.Contains("Sem valor fiscal", texto);
             Assert.Contains("Cópia não autorizada", texto);
             Assert.DoesNotContain("Documento cancelado", texto);

@@ -4,7 +4,8 @@
 //   <Report>
 //     <Dictionary><Parameter Name="x" Value="default"/></Dictionary>
 //     <ReportPage PaperWidth="210" PaperHeight="297" (mm) Margin="8" UnlimitedHeight="true|false"
-//                 HeightParameter="name">
+//                 HeightParameter="name" (given the height) WidthParameter, LeftMarginParameter,
+//                 RightMarginParameter, TopMarginParameter="name" (the page's width and margins)>
 //       <PageHeaderBand|ReportTitleBand|DataBand DataSource="Fonte"|ReportSummaryBand|PageFooterBand Height="mm">
 //         <TextObject Left Top Width Height Text="Chave: [Chave] [Fonte.Campo]" Font="Arial, 8, Bold"
 //                     HorzAlign="Left|Center|Right" Border="true" CanGrow="true" Format="N2" (numbers)
@@ -60,6 +61,9 @@ namespace EFRel
         private readonly Dictionary<string, object> parametros = new Dictionary<string, object>();
         private readonly Dictionary<string, IEnumerable> dados = new Dictionary<string, IEnumerable>();
         private List<Pagina> paginas = new List<Pagina>();
+        // The page being prepared: its left and top margins (mm) and the factor that fits the
+        // objects' Left and Width to its width.
+        private float esquerda, superior, escala = 1;
 
         public string FileName { get; set; }
         public PrintSettings PrintSettings { get; } = new PrintSettings();
@@ -143,6 +147,15 @@ namespace EFRel
             float largura = Numero(modelo, "PaperWidth", 210);
             float altura = Numero(modelo, "PaperHeight", 297);
             float margem = Numero(modelo, "Margin", 10);
+            // The width and the left, right and top margins can come from parameters (the paper
+            // roll in the settings); the objects, laid out for the layout's own width, are then
+            // fitted to the width between the new margins.
+            float desenho = largura - 2 * margem;
+            largura = Medida(modelo, "WidthParameter", largura, 1);
+            esquerda = Medida(modelo, "LeftMarginParameter", margem, 0);
+            superior = Medida(modelo, "TopMarginParameter", margem, 0);
+            float conteudo = largura - esquerda - Medida(modelo, "RightMarginParameter", margem, 0);
+            escala = conteudo / desenho;
             bool ilimitada = (string)modelo.Attribute("UnlimitedHeight") == "true";
             XElement cabecalho = modelo.Element("PageHeaderBand");
             XElement rodape = modelo.Element("PageFooterBand");
@@ -156,20 +169,20 @@ namespace EFRel
                     dados.TryGetValue((string)banda.Attribute("DataSource") ?? "", out IEnumerable linhas);
                     foreach (object linha in linhas ?? new object[0])
                     {
-                        faixas.Add(Banda(banda, largura - 2 * margem, linha));
+                        faixas.Add(Banda(banda, conteudo, linha));
                     }
                 }
                 else
                 {
-                    faixas.Add(Banda(banda, largura - 2 * margem, null));
+                    faixas.Add(Banda(banda, conteudo, null));
                 }
             }
 
-            var topo = cabecalho == null ? (new List<Item>(), 0f) : Banda(cabecalho, largura - 2 * margem, null);
-            var baixo = rodape == null ? (new List<Item>(), 0f) : Banda(rodape, largura - 2 * margem, null);
+            var topo = cabecalho == null ? (new List<Item>(), 0f) : Banda(cabecalho, conteudo, null);
+            var baixo = rodape == null ? (new List<Item>(), 0f) : Banda(rodape, conteudo, null);
             if (ilimitada)
             {
-                altura = 2 * margem + topo.Item2 + baixo.Item2 + faixas.Sum(f => f.altura);
+                altura = superior + margem + topo.Item2 + baixo.Item2 + faixas.Sum(f => f.altura);
                 string parametroAltura = (string)modelo.Attribute("HeightParameter");
                 if (parametroAltura != null)
                 {
@@ -182,12 +195,12 @@ namespace EFRel
             float limite = altura - margem - baixo.Item2;
             foreach (var faixa in faixas)
             {
-                if (atual == null || (y + faixa.altura > limite && y > margem + topo.Item2))
+                if (atual == null || (y + faixa.altura > limite && y > superior + topo.Item2))
                 {
                     atual = NovaPagina(largura, altura, margem, topo, baixo);
-                    y = margem + topo.Item2;
+                    y = superior + topo.Item2;
                 }
-                Posiciona(atual, faixa.itens, margem, y);
+                Posiciona(atual, faixa.itens, esquerda, y);
                 y += faixa.altura;
             }
             if (atual == null)
@@ -199,8 +212,8 @@ namespace EFRel
         private Pagina NovaPagina(float largura, float altura, float margem, (List<Item>, float) topo, (List<Item>, float) baixo)
         {
             Pagina pagina = new Pagina { Largura = largura, Altura = altura };
-            Posiciona(pagina, topo.Item1, margem, margem);
-            Posiciona(pagina, baixo.Item1, margem, altura - margem - baixo.Item2);
+            Posiciona(pagina, topo.Item1, esquerda, superior);
+            Posiciona(pagina, baixo.Item1, esquerda, altura - margem - baixo.Item2);
             paginas.Add(pagina);
             return pagina;
         }
@@ -219,12 +232,14 @@ namespace EFRel
         }
 
         /// <summary>
-        /// Fills one band's objects; a CanGrow text taller than its box makes the band grow.
+        /// Fills one band's objects; a CanGrow text taller than its box grows, pushes the
+        /// objects below it down by as much, and makes the band grow.
         /// </summary>
         private (List<Item>, float) Banda(XElement banda, float largura, object linha)
         {
             var itens = new List<Item>();
             float altura = Numero(banda, "Height", 5);
+            var crescimentos = new List<(float fundo, float mais)>();
             foreach (XElement objeto in banda.Elements())
             {
                 string condicao = (string)objeto.Attribute("PrintIf");
@@ -232,8 +247,9 @@ namespace EFRel
                 {
                     continue;
                 }
-                var area = new RectangleF(Numero(objeto, "Left", 0), Numero(objeto, "Top", 0),
-                    Numero(objeto, "Width", largura), Numero(objeto, "Height", 5));
+                float topo = Numero(objeto, "Top", 0);
+                var area = new RectangleF(Numero(objeto, "Left", 0) * escala, topo + crescimentos.Where(c => c.fundo <= topo).Sum(c => c.mais),
+                    Numero(objeto, "Width", largura / escala) * escala, Numero(objeto, "Height", 5));
                 Item item = new Item { Area = area, Borda = (string)objeto.Attribute("Border") == "true" };
                 if (objeto.Name.LocalName == "PictureObject")
                 {
@@ -257,10 +273,11 @@ namespace EFRel
                     float necessaria = item.Linhas.Count * AlturaLinha(item) + 1;
                     if ((string)objeto.Attribute("CanGrow") == "true" && necessaria > area.Height)
                     {
+                        crescimentos.Add((topo + area.Height, necessaria - area.Height));
                         item.Area.Height = necessaria;
-                        altura = Math.Max(altura, area.Y + necessaria);
                     }
                 }
+                altura = Math.Max(altura, item.Area.Bottom);
                 itens.Add(item);
             }
             return (itens, altura);
@@ -370,6 +387,18 @@ namespace EFRel
                 linhas.Add(atual);
             }
             return linhas;
+        }
+
+        /// <summary>
+        /// The number held by the parameter that the attribute names, when it is at least minimo;
+        /// padrao otherwise.
+        /// </summary>
+        private float Medida(XElement e, string atributo, float padrao, float minimo)
+        {
+            string nome = (string)e.Attribute(atributo);
+            return nome != null && parametros.TryGetValue(nome, out object valor)
+                && float.TryParse(Convert.ToString(valor, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out float numero)
+                && numero >= minimo ? numero : padrao;
         }
 
         private static float Numero(XElement e, string nome, float padrao)
@@ -510,12 +539,16 @@ namespace EFRel
                     }
                 }
                 int indice = 0;
-                documento.QueryPageSettings += (s, e) =>
+                // Mono lays the whole job out by DefaultPageSettings and passes its size to CUPS,
+                // so the page's size goes there too, not only per page. (With Landscape instead,
+                // CUPS turns each page and cairo's PostScript turns back only the first.)
+                Action<PageSettings, Pagina> folha = (ajustes, p) =>
                 {
-                    Pagina p = paginas[indice];
-                    e.PageSettings.PaperSize = new PaperSize("Relatorio", (int)(p.Largura / 0.254f), (int)(p.Altura / 0.254f));
-                    e.PageSettings.Margins = new Margins(0, 0, 0, 0);
+                    ajustes.PaperSize = new PaperSize("Relatorio", (int)(p.Largura / 0.254f), (int)(p.Altura / 0.254f));
+                    ajustes.Margins = new Margins(0, 0, 0, 0);
                 };
+                folha(documento.DefaultPageSettings, paginas[0]);
+                documento.QueryPageSettings += (s, e) => folha(e.PageSettings, paginas[indice]);
                 documento.PrintPage += (s, e) =>
                 {
                     // The page goes as an image: libgdiplus misplaces text drawn on a printer.
