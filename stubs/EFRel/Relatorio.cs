@@ -63,7 +63,7 @@ namespace EFRel
         private List<Pagina> paginas = new List<Pagina>();
         // The page being prepared: its left and top margins (mm) and the factor that fits the
         // objects' Left and Width to its width.
-        private float esquerda, superior, escala = 1;
+        private float esquerda, superior, escala;
 
         public string FileName { get; set; }
         public PrintSettings PrintSettings { get; } = new PrintSettings();
