@@ -43,8 +43,8 @@ namespace Tests
         [Fact]
         public void UmArquivoPorNomeDiaETipoEODeDepuracao()
         {
+            // The folder does not exist yet: the first entry creates it.
             string pasta = Path.Combine(Path.GetTempPath(), "logs_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(pasta);
             var log = new Log.Logs(pasta, "teste");
             log.Add("primeira", "inicio", Log.TipoLog.Erro);
             log.Add("segunda", "inicio", Log.TipoLog.Erro);

@@ -28,6 +28,7 @@ namespace Log
             }
             try
             {
+                Directory.CreateDirectory(DiretorioLog);
                 // Checked before AppendText creates the file, so the header is written only when
                 // this call starts the file.
                 var createText = !File.Exists(path);
@@ -55,6 +56,7 @@ namespace Log
                 // The debug file ignores nome and tipo, so every instance writing to the same
                 // folder shares one daily debug file.
                 path = $"{DiretorioLog}\\{DateTime.Now:yyyyMMdd}_DEBUG.log";
+                Directory.CreateDirectory(DiretorioLog);
 
                 var createText = !File.Exists(path);
 
