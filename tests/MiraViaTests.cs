@@ -25,6 +25,22 @@ namespace Tests
         public string Nome { get; set; }
     }
 
+    /// <summary>Auto-increment key given with a reference, and a foreign key to Cliente.</summary>
+    public class Pedido
+    {
+        [Tipo(TipoCampo.Integer, 11, AutoIncremente.sim, Chave.PK, "", "")]
+        public int Numero { get; set; }
+        [Tipo(TipoCampo.Integer, 11, Chave.Fk, "Cliente", "CODIGO")]
+        public int Cliente { get; set; }
+    }
+
+    /// <summary>A table with no key at all.</summary>
+    public class Anotacao
+    {
+        [Tipo(TipoCampo.Varchar, 40)]
+        public string Texto { get; set; }
+    }
+
     /// <summary>The IData jobs, run on each back end by the classes below.</summary>
     public abstract class MiraViaTestes
     {
@@ -86,6 +102,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ChaveEstrangeiraEAutoIncrementoComReferencia()
+        {
+            Assert.True(db.CriarTabela<Pedido>(), db.MensagemRetorno());
+            db.Insert(Novo("Ana"));
+            Assert.Equal(1, db.Insert(new Pedido { Cliente = 1 }));
+            Assert.Equal(1, db.Insert(new Pedido { Cliente = 1 }));
+            Assert.Equal(new[] { 1, 2 }, db.ReturnList<Pedido>().Select(p => p.Numero).OrderBy(n => n));
+            Assert.Equal(-1, db.Insert(new Pedido { Cliente = 99 }));
+        }
+
+        [Fact]
         public void TransacaoConfirmadaEDesfeitaAposErro()
         {
             dynamic t = Transacao();
@@ -94,10 +121,17 @@ namespace Tests
             Assert.True((bool)t.Commit(out string mensagem), mensagem);
             Assert.Equal(2, db.ReturnList<Cliente>().Count);
 
+            var ana = db.ReturnUniq<Cliente>("NOME='Ana'");
+            ana.Cidade = "Toledo";
+            t = Transacao();
+            Assert.Equal(1, (int)t.UpdateTransaction(ana, "NOME='Ana'"));
+            Assert.True((bool)t.Commit(out mensagem), mensagem);
+            Assert.Equal("Toledo", db.ReturnUniq<Cliente>("NOME='Ana'").Cidade);
+
             t = Transacao();
             t.InsertTransaction(Novo("Caio"));
             Assert.Equal(-1, (int)t.InsertTransaction(new SemTabela { Nome = "x" }));
-            t.Commit(out mensagem);
+            Assert.False((bool)t.Commit(out mensagem));
             Assert.False(db.ExisteDados<Cliente>("NOME='Caio'"));
             Assert.Equal(2, db.ReturnList<Cliente>().Count);
         }
@@ -137,6 +171,17 @@ namespace Tests
             Assert.Equal("Bia", outra.ReturnList<Cliente>().Single().Nome);
         }
 
+        [Fact]
+        public void ValorUnicoECommitSemTransacao()
+        {
+            db.Insert(Novo("Ana"));
+            var sqlite = new VelteTec.Sqlite.MiraVia(Banco);
+            Assert.True(sqlite.RetornaValorUnico(out object valor, out string tipo, "select count(*) from Cliente"));
+            Assert.Equal(1L, valor);
+            Assert.Equal("System.Int64", tipo);
+            Assert.False(sqlite.Commit(out string mensagem));
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(pasta, true); } catch { }
@@ -153,8 +198,16 @@ namespace Tests
         {
             db = new MiraVia.MySql.DataController();
             db.setStringConexao(Conexao);
-            db.ExecutExcript("DROP TABLE IF EXISTS Cliente");
+            db.ExecutExcript("DROP TABLE IF EXISTS Pedido, Cliente");
             Assert.True(db.CriarTabela<Cliente>(), db.MensagemRetorno());
+        }
+
+        [Fact]
+        public void CriaTabelaSemChaveAutoIncrementada()
+        {
+            db.ExecutExcript("DROP TABLE IF EXISTS Anotacao");
+            Assert.True(db.CriarTabela<Anotacao>(), db.MensagemRetorno());
+            Assert.Equal(1, db.Insert(new Anotacao { Texto = "sem chave" }));
         }
 
         protected override dynamic Transacao() => new MiraVia.MySql.Data(Conexao, true);

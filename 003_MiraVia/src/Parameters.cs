@@ -17,14 +17,14 @@ namespace MiraVia
         }
 
         /// <summary>
-        /// Produces "a=1, b=x, " with a trailing separator; a null value throws here.
+        /// Produces "a=1, b=x, " with a trailing separator; a null value gives "a=".
         /// </summary>
         public override string ToString()
         {
             string retorno = "";
             foreach (var item in this)
             {
-                retorno += item.Key + "=" + item.Value.ToString() + ", ";
+                retorno += item.Key + "=" + item.Value?.ToString() + ", ";
             }
             return retorno;
         }

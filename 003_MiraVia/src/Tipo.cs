@@ -48,7 +48,7 @@ namespace MiraVia
         }
 
         /// <summary>
-        /// Only this overload and the two-int one set Auto together with an explicit key.
+        /// This overload and the one with a reference set Auto together with an explicit key.
         /// </summary>
         public Tipo(TipoCampo tipocampo, int tamanho = 255, AutoIncremente autoincremente = AutoIncremente.nao, Chave chave = Chave.None)
         {
@@ -81,9 +81,6 @@ namespace MiraVia
 
         }
 
-        /// <summary>
-        /// The autoincremente argument is accepted but never assigned, so Auto stays nao.
-        /// </summary>
         public Tipo(TipoCampo tipocampo, int tamanho = 255, AutoIncremente autoincremente = AutoIncremente.nao, Chave chave = Chave.None, string tabelareferencia = "",string camporeferencia="")
         {
             if (tipocampo == TipoCampo.Char)
@@ -92,6 +89,7 @@ namespace MiraVia
             }
             Campo = tipocampo;
             Tamanho = tamanho;
+            Auto = autoincremente;
             Chave = chave;
             TableReference = tabelareferencia;
             CampoReferencia = camporeferencia;

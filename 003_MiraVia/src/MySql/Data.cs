@@ -17,7 +17,7 @@ namespace MiraVia.MySql
         public string MsgRetorno { get; private set; } = "";
         MySqlTransaction Transaction { get; set; }
         string StringConexao { get; set; }
-        bool eTransacao = false;
+        bool eTransacao => Transaction != null;
         int CountErro = 0;
 
         PropertyInfo [] Propriedades ( Type t )
@@ -54,7 +54,7 @@ namespace MiraVia.MySql
             }
             catch (Exception ex)
             {
-                Conexao_.FechaConexao(Conn);
+                Conexao_?.FechaConexao(Conn);
                 MsgRetorno = ex.Message;
             }
         }
@@ -250,7 +250,7 @@ namespace MiraVia.MySql
                         ICollection<object> co = aribuits as ICollection<object>;
                         if (co != null && co.Count > 0)
                         {
-                            query += props[i].Name + "=?, ";
+                            query += props[i].Name + "=@" + props[i].Name.ToUpper() + ", ";
                             cmd.Parameters.AddWithValue(props[i].Name.ToUpper(), props[i].GetValue(toInsert));
                         }
                     }
@@ -518,7 +518,7 @@ namespace MiraVia.MySql
            
             bool result =  ExecutExcript(cr);
             if (!result) return false;
-            if (result)
+            if (result && trigger != "")
                ExecutExcript(trigger);
             return result;
         }
@@ -570,7 +570,6 @@ namespace MiraVia.MySql
 
         public int InsertTransaction<T> ( T toInsert )
         {
-            eTransacao = true;
             MsgRetorno = "";
             if (!eTransacao)
             {
@@ -617,7 +616,6 @@ namespace MiraVia.MySql
 
         public int UpdateTransaction<T>(T toInsert )
         {
-            eTransacao = true;
             if (!eTransacao)
             {
                 MsgRetorno = "Transação não iniciada!";
@@ -690,7 +688,6 @@ namespace MiraVia.MySql
 
         public int UpdateTransaction<T> (T toInsert, string condicao)
         {
-            eTransacao = true;
             MsgRetorno = "Transação não iniciada!";
             if (!eTransacao)
             {
@@ -715,12 +712,12 @@ namespace MiraVia.MySql
                         ICollection<object> co = aribuits as ICollection<object>;
                         if (co != null && co.Count > 0)
                         {
-                            query += props[i].Name + "=?, ";
+                            query += props[i].Name + "=@" + props[i].Name.ToUpper() + ", ";
                             cmd.Parameters.AddWithValue(props[i].Name.ToUpper(), props[i].GetValue(toInsert));
                         }
                     }
                 }
-                var queryCompleta = query.Substring(0, query.Length - 2) + condicao;
+                var queryCompleta = query.Substring(0, query.Length - 2) + " where " + condicao;
                 cmd.CommandText = queryCompleta;
                 int result = cmd.ExecuteNonQuery();
                 if (Transaction == null) Conexao_.FechaConexao(Conn);
@@ -737,7 +734,6 @@ namespace MiraVia.MySql
 
         public T ReturnUniqtransaction<T>(string condicao) where T : new()
         {
-            eTransacao = true;
             MsgRetorno = "";
             T obj = default(T);
             MsgRetorno = "Transação não iniciada!";
@@ -784,8 +780,8 @@ namespace MiraVia.MySql
                     Transaction.Commit();
                 Transaction.Dispose();
                 Conexao_.FechaConexao(Conn);
-                mensagem = "Transação realizada com sucesso!";
-                return true;
+                mensagem = CountErro > 0 ? "Transação desfeita: houve erro em uma das operações." : "Transação realizada com sucesso!";
+                return CountErro == 0;
             }
             catch (Exception ex)
             {
@@ -800,7 +796,6 @@ namespace MiraVia.MySql
 
         public int MaxIntTransaction<T> (string Campo)
         {
-            eTransacao = true;
             int maxInt = 0;
             MsgRetorno = "";
             try

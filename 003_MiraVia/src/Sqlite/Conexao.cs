@@ -45,7 +45,7 @@ namespace MiraVia.Sqlite
 
                 // Foreign key enforcement is off by default in SQLite, so it is switched on per
                 // connection here.
-                conn.ConnectionString = "Data Source=" + BaseDados + "; Version=3; BinaryGUID=False; foreign_keys = ON; cache=shared; journal_mode=WAL;";
+                conn.ConnectionString = "Data Source=" + BaseDados + "; Version=3; BinaryGUID=False; Foreign Keys=True; cache=shared; journal_mode=WAL;";
 
                 return conn;
             }

@@ -751,11 +751,10 @@ namespace VelteTec.Sqlite
 
         private int CountErro = 0;
 
-        private bool eTransacao = false;
+        private bool eTransacao => Transaction != null;
 
         public int InsertTransaction<T>(T toInsert)
         {
-            eTransacao = true;
             MsgRetorno = "";
 
             if (!eTransacao)
@@ -810,7 +809,6 @@ namespace VelteTec.Sqlite
 
         public int UpdateTransaction<T>(T toInsert)
         {
-            eTransacao = true;
 
             if (!eTransacao)
             {
@@ -885,7 +883,6 @@ namespace VelteTec.Sqlite
 
         public int UpdateTransaction<T>(T toInsert, string condicao)
         {
-            eTransacao = true;
 
             MsgRetorno = "Transação não iniciada!";
             if (!eTransacao)
@@ -922,7 +919,7 @@ namespace VelteTec.Sqlite
                     }
                 }
 
-                string sql = colunas.Substring(0, colunas.Length - 2) + condicao;
+                string sql = colunas.Substring(0, colunas.Length - 2) + " where " + condicao;
                 comando.CommandText = sql;
 
                 return comando.ExecuteNonQuery();
@@ -937,7 +934,6 @@ namespace VelteTec.Sqlite
 
         public T ReturnUniqtransaction<T>(string condicao) where T : new()
         {
-            eTransacao = true;
             MsgRetorno = "";
             T retorno = default;
 
@@ -989,7 +985,6 @@ namespace VelteTec.Sqlite
 
         public bool Deletatransaction<T>(string condicao) where T : new()
         {
-            eTransacao = true;
             MsgRetorno = "";
 
             MsgRetorno = "Transação não iniciada!\n(";
@@ -1003,9 +998,9 @@ namespace VelteTec.Sqlite
             Conexao cn = new Conexao(BaseDados);
             Conn = cn.AbreConexao(Conn);
 
-            MsgRetorno = "Houve um erro: \n" + cn.Mensagem;
             if (Conn == null)
             {
+                MsgRetorno = "Houve um erro: \n" + cn.Mensagem;
                 return false;
             }
 
@@ -1018,7 +1013,6 @@ namespace VelteTec.Sqlite
 
         public bool ExisteDadostransaction<T>(string condicao)
         {
-            eTransacao = true;
 
             Conn = new Conexao(BaseDados).AbreConexao(Conn);
 
@@ -1111,15 +1105,21 @@ namespace VelteTec.Sqlite
 
                 Transaction.Dispose();
 
-                mensagem = "Transação realizada com sucesso!";
-                return true;
+                mensagem = CountErro > 0 ? "Transação desfeita: houve erro em uma das operações." : "Transação realizada com sucesso!";
+                return CountErro == 0;
             }
             catch (Exception e)
             {
                 mensagem = "Erro:" + e.Message;
             }
 
-            Transaction.Rollback();
+            try
+            {
+                Transaction?.Rollback();
+            }
+            catch
+            {
+            }
             return false;
         }
 
@@ -1143,7 +1143,6 @@ namespace VelteTec.Sqlite
 
         public int MaxIntTransaction<T>(string Campo)
         {
-            eTransacao = true;
             int retorno = 0;
             MsgRetorno = "";
             try
@@ -1201,7 +1200,7 @@ namespace VelteTec.Sqlite
             SQLiteDataReader dr = comando.ExecuteReader();
             while (dr.Read())
             {
-                tipoCampo = dr.GetType().Name;
+                tipoCampo = dr.GetFieldType(0).ToString();
                 pObjeto = dr.GetValue(0);
             }
 
