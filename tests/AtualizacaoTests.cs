@@ -48,16 +48,25 @@ namespace Tests
             Assert.Equal("versão 1.0.0.1", File.ReadAllText(Path.Combine(pasta, "Leiame.txt")));
             Assert.Equal("1.0.0.1", File.ReadAllText(Path.Combine(pasta, "versao.ver")));
 
+            // The server's updater is downloaded, never replaced by the client's own copy.
             pasta = Prepara("1.0.1.0");
+            File.WriteAllText(Path.Combine(Publicada, "AtualizarSrv.exe"), "servidor");
+            File.WriteAllText(Path.Combine(pasta, "AtualizarSrv.exe"), "cliente");
             Assert.True(Servico.VerificaVersao(pasta));
             Servico.Atualiza(pasta);
             Assert.Equal("versão 1.0.1.0", File.ReadAllText(Path.Combine(pasta, "Leiame.txt")));
+            Assert.Equal("servidor", File.ReadAllText(Path.Combine(Publicada, "AtualizarSrv.exe")));
+            Assert.Equal("servidor", File.ReadAllText(Path.Combine(pasta, "AtualizarSrv.exe")));
+            File.WriteAllText(Path.Combine(pasta, "AtualizarSrv.exe"), "cliente");
+            Janela.Atualiza(pasta);
+            Assert.Equal("servidor", File.ReadAllText(Path.Combine(Publicada, "AtualizarSrv.exe")));
         }
 
         [Fact]
         public void MesmaVersaoMaisAntigaOuVaziaNaoAtualiza()
         {
-            foreach (string versao in new[] { "1.0.0.0", "0.9.9.9", "" })
+            // 0.9.9.10 is older than 1.0.0.0, whatever its digits say when joined.
+            foreach (string versao in new[] { "1.0.0.0", "0.9.9.9", "0.9.9.10", "" })
             {
                 Assert.False(Janela.VerificaVersao(Prepara(versao)), versao);
                 Assert.False(Servico.VerificaVersao(Prepara(versao)), versao);

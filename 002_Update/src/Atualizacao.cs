@@ -34,7 +34,7 @@ namespace Update
                 {
                     try
                     {
-                        vAtual = FileVersionInfo.GetVersionInfo(Path.Combine(DiretorioOriginal, "DaldaLia.exe")).FileVersion.Replace(".", "");
+                        vAtual = FileVersionInfo.GetVersionInfo(Path.Combine(DiretorioOriginal, "DaldaLia.exe")).FileVersion;
                     }
                     catch(Exception ex) { _Log.Add("ERRO03: " + ex.Message); }
                 }
@@ -54,7 +54,6 @@ namespace Update
         {
             DiretorioOriginal = caminho;
             vAtual = "0"; vNova = "0";
-               int verlocal = 0;
             try
             {
                 vAtual = VersaoLocal;
@@ -85,9 +84,7 @@ namespace Update
                     session.Close();
                     session.Dispose();                    
 
-                    int verftp = int.Parse(RemoveCaracter(vNova));
-                    verlocal = int.Parse(RemoveCaracter(vAtual));
-                    return ((verftp > verlocal));
+                    return Versao(vNova) > Versao(vAtual);
                 }
             }     
             catch (Exception ex) { _Log.Add("ERRO001:" + ex.Message); }
@@ -113,7 +110,7 @@ namespace Update
                 {                    
                     session.Open(sessionOptions);                    
                     string updatefile = "Public/PastaFTP/DaldaLia/AtualizarSrv.exe";
-                        session.PutFiles(DiretorioOriginal + @"\AtualizarSrv.exe", updatefile, true);                                        
+                        session.GetFiles(updatefile, DiretorioOriginal + @"\AtualizarSrv.exe");                                        
                     string remotePath = "Public/PastaFTP/DaldaLia/";
                     RemoteDirectoryInfo directory = session.ListDirectory(remotePath);
                     TransferOptions transferOptions = new TransferOptions();
@@ -168,6 +165,17 @@ namespace Update
             }
 
             return sb.ToString();
+        }
+
+        //compara as versões parte a parte, como 1.0.10.0 > 1.0.9.0
+        private static Version Versao(string plValor)
+        {
+            List<string> partes = new List<string>(plValor.Split('.')).ConvertAll(RemoveCaracter);
+            while (partes.Count < 2)
+            {
+                partes.Add("0");
+            }
+            return new Version(string.Join(".", partes));
         }
 
       

@@ -31,6 +31,7 @@ namespace Update
         public static bool Rodando()
         {
             if (servico == null && !Instalado()) return false;
+            servico.Refresh();
 
             return servico.Status == ServiceControllerStatus.Running || servico.Status == ServiceControllerStatus.ContinuePending || servico.Status == ServiceControllerStatus.StartPending;
         }

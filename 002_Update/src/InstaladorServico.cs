@@ -63,11 +63,10 @@ namespace Update
                         CloseServiceHandle(sh);
                         return false;
                     }
-                    if (!run) return true;
-                    if (StartService(sv, 0, null) == 0)
-                        return false;
+                    bool iniciado = !run || StartService(sv, 0, null) != 0;
+                    CloseServiceHandle(sv);
                     CloseServiceHandle(sh);
-                    return true;
+                    return iniciado;
                 }
                 else
                     return false;
@@ -90,15 +89,20 @@ namespace Update
                 {
                     if (DeleteService(sv) != 0)
                     {
+                        CloseServiceHandle(sv);
                         CloseServiceHandle(sh);
                         RemoverChaveRegistro(@"SYSTEM\CurrentControlSet\Services\AtualizaSrv");
                         return true;
                     }
+                    CloseServiceHandle(sv);
                     CloseServiceHandle(sh);
                     return false;
                 }
                 else
+                {
+                    CloseServiceHandle(sh);
                     return false;
+                }
             }
             else
                 return false;
@@ -117,9 +121,11 @@ namespace Update
                     {
                         cc += pastas[i] + (i < pastas.Length - 1 ? @"\" : ""); 
                     }
-                    RegistryKey reg = Registry.LocalMachine.OpenSubKey(cc);
-                    reg.GetSubKeyNames();
-                    reg.DeleteSubKeyTree(pastas[pastas.Length - 1],false);
+                    using (RegistryKey reg = Registry.LocalMachine.OpenSubKey(cc, true))
+                    {
+                        reg.GetSubKeyNames();
+                        reg.DeleteSubKeyTree(pastas[pastas.Length - 1],false);
+                    }
                     return true;
                 }
                 catch { return false; }

@@ -111,7 +111,7 @@ namespace Update
                 {
                     try
                     {
-                        if (process.CloseMainWindow()) process.Close();
+                        if (process.CloseMainWindow()) process.WaitForExit(5000);
                         if(!process.HasExited) process.Kill();
                     }
                     catch (Exception ex)

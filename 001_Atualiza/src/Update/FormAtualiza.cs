@@ -21,7 +21,7 @@ namespace Update
                 {
                     try
                     {
-                        vAtual = FileVersionInfo.GetVersionInfo(Path.Combine(DiretorioOriginal, "DaldaLia.exe")).FileVersion.Replace(".", "");
+                        vAtual = FileVersionInfo.GetVersionInfo(Path.Combine(DiretorioOriginal, "DaldaLia.exe")).FileVersion;
                     }
                     catch (Exception lex)
                     {
@@ -43,7 +43,6 @@ namespace Update
             DiretorioOriginal = caminho;
             vAtual = "0";
             vNova = "0";
-            int intAtual = 0;
             try
             {
                 vAtual = VersaoLocal;
@@ -77,9 +76,7 @@ namespace Update
 
                     session.Close();
                     session.Dispose();
-                    int ServerVersao = int.Parse(RemoveCaracter(vNova));
-                    intAtual = int.Parse(RemoveCaracter(vAtual));
-                    return ServerVersao > intAtual;
+                    return Versao(vNova) > Versao(vAtual);
                 }
             }
             catch (Exception e)
@@ -108,7 +105,7 @@ namespace Update
                 {
                     // Connect
                     session.Open(Seccionpara);
-                    session.PutFiles(DiretorioOriginal + "\\AtualizarSrv.exe", "Public/PastaFTP/DaldaLia/AtualizarSrv.exe", true);
+                    session.GetFiles("Public/PastaFTP/DaldaLia/AtualizarSrv.exe", DiretorioOriginal + "\\AtualizarSrv.exe");
 
                     // Enumerate files
                     session.ListDirectory("Public/PastaFTP/DaldaLia/");
@@ -170,6 +167,17 @@ namespace Update
             }
 
             return sbNovo.ToString();
+        }
+
+        //compara as versões parte a parte, como 1.0.10.0 > 1.0.9.0
+        private static Version Versao(string plValor)
+        {
+            List<string> partes = new List<string>(plValor.Split('.')).ConvertAll(RemoveCaracter);
+            while (partes.Count < 2)
+            {
+                partes.Add("0");
+            }
+            return new Version(string.Join(".", partes));
         }
 
     }
