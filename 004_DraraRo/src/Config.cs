@@ -201,6 +201,7 @@ namespace DraraRo
                 // Any failure leaves listaEmail holding only the accounts read before the bad
                 // node; the error goes to the monitor log.
                 hErro = true;
+                read.Close();
                 Utilitario.salvaErros(erro, ArqLog);
 
             }

@@ -203,6 +203,7 @@ namespace DraraRo
             }
             finally
             {
+                Client.Dispose();
                 Mail.Dispose();
                 Mail = null;
                 GC.Collect();
@@ -338,7 +339,7 @@ namespace DraraRo
                 {
                     client.Connect(email.servidorSMTP, email.PortaSaida, email.SSL);
                     client.Authenticate(email.EmailRemtente, Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, email.PassWord));
-                    BodyBuilder bodyBuilder = new BodyBuilder();
+                    BodyBuilder bodyBuilder = new BodyBuilder { TextBody = "teste" };
                     if (email.Anexo != null && email.Anexo.Count > 0)
                     {
                         foreach (string item in email.Anexo)

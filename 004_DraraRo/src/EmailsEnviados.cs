@@ -61,13 +61,13 @@ namespace DraraRo
                 if (!File.Exists(file))
                 {
 
-                    // The XML is moved only when it exists and no file with that name is present;
-                    // the PDF is moved unconditionally, and a missing PDF throws before the record
-                    // is written.
+                    // Each file is moved only when it exists, so the record is written even when
+                    // one of them is missing.
                     if (File.Exists(xml) && !File.Exists(file1))
                         File.Move(xml, file1);
 
-                    File.Move(arquivo, file);
+                    if (File.Exists(arquivo))
+                        File.Move(arquivo, file);
 
 
 
