@@ -40,6 +40,10 @@ namespace Tests
                 Chama(form, "txtWidth_KeyPress", Controle<TextBox>(form, "txtWidth"), new KeyPressEventArgs('\r'));
                 Panel tela = Controle<Panel>(form, "pnpControl");
                 Assert.Equal(new Size(300, 120), tela.Size);
+                // An emptied size box keeps its size.
+                Controle<TextBox>(form, "txtWidth").Text = "";
+                Chama(form, "txtWidth_KeyPress", Controle<TextBox>(form, "txtWidth"), new KeyPressEventArgs('\r'));
+                Assert.Equal(new Size(300, 120), tela.Size);
 
                 Controle<Button>(form, "btnNew").PerformClick();
                 Controle<Button>(form, "btnNew").PerformClick();
@@ -55,6 +59,12 @@ namespace Tests
                 Control texto2 = tela.Controls["text2"];
                 Assert.Equal(150, texto2.Width);
                 Assert.Equal(Color.Yellow, texto2.BackColor);
+
+                // Delete typed in a size box leaves the selected item alone.
+                Chama(texto2, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Controle<TextBox>(form, "txtWidth").Focus();
+                Tecla(form, Keys.Delete);
+                Assert.Same(texto2, tela.Controls["text2"]);
 
                 Control texto1 = tela.Controls["text1"];
                 Chama(texto1, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));

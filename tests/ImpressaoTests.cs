@@ -145,6 +145,11 @@ namespace Tests
             }
             Assert.True(File.Exists(Path.Combine(Ambiente.Pasta, "nfcexml", "202403", "000000056-2-nfe.xml")));
             Assert.True(Banco().ExisteDados<IMPRESSO>("NUMERO='000000056'"));
+
+            // A name with a word wider than a line still prints.
+            File.WriteAllText(nfce, File.ReadAllText(Ambiente.Dados("nfce.xml")).Replace("Cafe torrado 500g", "Cafe torrado " + new string('X', 90)));
+            Imprime(nfce, TipoImpressao.Expot);
+            Assert.Contains("Cafe torrado", TextoPdf(pdf));
         }
 
         [Fact]
@@ -206,6 +211,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ImpressoraEscolhidaCanceladaNaoImprime()
+        {
+            string saida = Environment.GetEnvironmentVariable("CUPS_PDF_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            var antes = Directory.Exists(saida) ? Directory.GetFiles(saida).ToList() : new List<string>();
+            ConfNfe conf = Config.Instancia.ListEmp.Single().ConfNfe;
+            conf.confImp = Impressora.Selecionar;
+            try
+            {
+                Imprime("nfe.xml", TipoImpressao.Expot);
+                var janelas = Ambiente.FechandoJanelas(() => Imprime("inutilizacao.xml", TipoImpressao.Print));
+                Assert.Contains("Impressão", janelas);
+            }
+            finally
+            {
+                conf.confImp = Impressora.Padrao;
+            }
+            Thread.Sleep(8000);
+            Assert.Empty((Directory.Exists(saida) ? Directory.GetFiles(saida).ToList() : new List<string>()).Except(antes));
+        }
+
+        [Fact]
         public void SemArgumentoMostraNaTela()
         {
             var janelas = Ambiente.FechandoJanelas(() => Imprime("nfce.xml", TipoImpressao.None));
@@ -215,7 +241,7 @@ namespace Tests
         [Fact]
         public void NomePelaChaveOuPeloNumeroEPastasPorAnoMes()
         {
-            ConfNfe conf = Config.Instancia.EmpresaSelecionada.ConfNfe;
+            ConfNfe conf = Config.Instancia.ListEmp.Single().ConfNfe;
             conf.salvarNome = (NomeArquivo)1;
             conf.salvarCaminho = DirArquivos.AnoMes;
             try
@@ -223,6 +249,13 @@ namespace Tests
                 Imprime("nfe.xml", TipoImpressao.Expot);
                 Assert.True(File.Exists(Danfe("202403", "000001234-1-danfe.pdf")));
                 Assert.True(File.Exists(Path.Combine(Ambiente.Pasta, "xml", "202403", "000001234-1-nfe.xml")));
+                // Each event's PDF bears the name of its XML copy.
+                foreach (var (amostra, prefixo) in new[] { ("cce.xml", "CCE_"), ("inutilizacao.xml", "Inut_") })
+                {
+                    Imprime(amostra, TipoImpressao.Expot);
+                    string copia = Directory.GetFiles(Path.Combine(Ambiente.Pasta, "xml", "202403"), prefixo + "*-procEventoNFe-nfe.xml").Single();
+                    Assert.True(File.Exists(Danfe("202403", Path.GetFileName(copia).Replace("-nfe.xml", ".pdf"))), copia);
+                }
             }
             finally
             {
@@ -263,10 +296,33 @@ namespace Tests
             File.WriteAllText(origem + ".pdf", "pdf");
             Assert.False(CopiaDanfe.CopyDanfe(origem, "semEmail", "", "sem-arroba", "1", "Cliente", "01/01/2024", Ambiente.Cnpj, "55", "1"));
             Assert.False(File.Exists(Path.Combine(Enviar, "semEmail.proc")));
+            // A queueing that fails part way leaves nothing that stops the next one.
+            Assert.False(CopiaDanfe.CopyDanfe(origem, "semSerie", "", "a@b.local", "1", "Cliente", "01/01/2024", Ambiente.Cnpj, "55", null));
+            Assert.True(CopiaDanfe.CopyDanfe(origem, "semSerie", "", "a@b.local", "1", "Cliente", "01/01/2024", Ambiente.Cnpj, "55", "1"));
             Assert.True(CopiaDanfe.CopyDanfe(origem, "comEmail", "", "a@b.local", "1", "Cliente", "01/01/2024", Ambiente.Cnpj, "65", "3"));
             string proc = File.ReadAllText(Path.Combine(Enviar, "comEmail.proc"));
             Assert.Contains("<serie>03</serie>", proc);
             Assert.DoesNotContain("<xml>", proc);
+        }
+
+        [Fact]
+        public void ConfiguracaoVaziaIniciaSemEmpresa()
+        {
+            string guardada = File.ReadAllText(Config.Instancia.CaminhoConfig);
+            File.WriteAllText(Config.Instancia.CaminhoConfig, "");
+            try
+            {
+                Config.Instancia = null;
+                Assert.Empty(Config.Instancia.ListEmp);
+                Assert.True(Config.Configurar);
+            }
+            finally
+            {
+                File.WriteAllText(Config.Instancia.CaminhoConfig, guardada);
+                Config.Instancia = null;
+                Config.Instancia.carregaCongIni();
+                Config.Instancia.CarregaEmpresa(Ambiente.Cnpj);
+            }
         }
 
         [Fact]

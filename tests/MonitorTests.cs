@@ -124,6 +124,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ContaMontadaPeloConstrutorCompletoEnvia()
+        {
+            // The constructor takes the password encrypted, as the accounts file holds it.
+            string para = Unico("construtor");
+            var conta = new EMailEF(Ambiente.Cnpj, "vendas@exemplo.local", "vendas", para, "Cliente", Utilitario.geraCriptografia(EMailEF.chaveMDEmail, "segredo"),
+                "", "localhost", null, 587, 0, 0, SecureSocketOptions.StartTls, false, null, "Teste da conta", "Mensagem da conta", null, null, 0);
+            Assert.Equal("Enviado", EMailEF.EnviaEmailOpcao1(conta));
+            Assert.Equal("Enviado", EMailEF.EnviaEmailOpcao2(conta));
+            Assert.Equal(2, Mensagens(para).Count);
+        }
+
+        [Fact]
         public void DoisMonitoresMailKitPelaContaDoIdmailOuPelaPadrao()
         {
             string pasta = Programa.Pasta();

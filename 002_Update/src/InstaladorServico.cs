@@ -54,11 +54,11 @@ namespace Update
             try
             {                
                 IntPtr sh = OpenSCManager(null, null, SC_MANAGER_CREATE_SERVICE);
-                if (sh.ToInt32() != 0)
+                if (sh != IntPtr.Zero)
                 {
                     IntPtr sv = CreateService(sh, svcName, svcDispName, SERVICE_ALL_ACCESS, 
                         SERVICE_WIN32_OWN_PROCESS, SERVICE_AUTO_START, SERVICE_ERROR_NORMAL, svcPath, null, 0, null, null, null);
-                    if (sv.ToInt32() == 0)
+                    if (sv == IntPtr.Zero)
                     {
                         CloseServiceHandle(sh);
                         return false;
@@ -81,11 +81,11 @@ namespace Update
         {
             int GENERIC_WRITE = 0x40000000;
             IntPtr sh = OpenSCManager(null, null, GENERIC_WRITE);
-            if (sh.ToInt32() != 0)
+            if (sh != IntPtr.Zero)
             {
                 int DELETE = 0x10000;
                 IntPtr sv = OpenService(sh, svcName, DELETE);
-                if (sv.ToInt32() != 0)
+                if (sv != IntPtr.Zero)
                 {
                     if (DeleteService(sv) != 0)
                     {

@@ -27,7 +27,7 @@ namespace DaldaLia
             string ret = "";
             int x = 0;
             string numfat = "NE";
-            // A null cob gives the "NE" placeholder, but a cob whose Fat is null throws.
+            // A null cob gives the "NE" placeholder; Fat is a struct, so it is never null.
             if(cob != null)
             {
                 numfat = cob.Fat.nFat;

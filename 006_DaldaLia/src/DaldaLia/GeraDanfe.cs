@@ -168,7 +168,7 @@ namespace DaldaLia
             if(Config.Instancia.EmpresaSelecionada.ConfNfe.salvarNome == NomeArquivo.Chave_Acesso)
                 nomeXml = tipoEvento + xml.chNFe + "-procEventoNFe";
             else
-                nomeXml = tipoEvento + Utilitario.removeCaracter(xml.chNFe) + xml.serie + "-procEventoNFe";
+                nomeXml = tipoEvento + xml.numNFe + xml.serie + "-procEventoNFe";
             
             if (Config.EditarRelat)
                 arrel.Editar();
@@ -181,6 +181,7 @@ namespace DaldaLia
                     arrel.Export(camPDF + @"\" + nomeXml);
                 else if (tipo == TipoImpressao.Print)
                 {
+                    bool confirmado = true;
                     arrel.FileName = nomeXml;
                     // Padrao uses the system default printer with the configured number of copies.
                     // Selecionar takes every setting from the dialog, and Especifica uses the
@@ -194,7 +195,8 @@ namespace DaldaLia
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Selecionar)
                     {
                         frmImpressao printer = new frmImpressao();
-                        printer.ShowDialog();
+                        confirmado = printer.ShowDialog() == DialogResult.OK;
+                        printer.Dispose();
                         arrel.PrintSettings.Copies = (int)printer.FPrinterSettings.Copies;
                         arrel.PrintSettings.Collate = printer.FPrinterSettings.Collate;
                         arrel.PrintSettings.PrintToFile = printer.FPrinterSettings.PrintToFile;
@@ -215,7 +217,8 @@ namespace DaldaLia
                         arrel.PrintSettings.Duplex = System.Drawing.Printing.Duplex.Default;
                     }
                     arrel.FileName = nomeXml;
-                    arrel.Print(true);
+                    if (confirmado)
+                        arrel.Print(true);
                 }
                 else
                     arrel.Mostrar();
@@ -223,6 +226,7 @@ namespace DaldaLia
             }
             else
                 arrel.Mostrar();
+            arrel.Dispose();
 
             // Grava notas canceladas
             if (xml.xJust != null)
@@ -239,13 +243,12 @@ namespace DaldaLia
                 notaCancelada.NUMNFE = xml.numNFe.PadLeft(9,'0');
 
                 // A cancellation is stored only once per CNPJ and access key, so printing the same
-                // cancellation event again adds no duplicate row. The log entry is written just
-                // before the insert, from the message left by the previous data call.
+                // cancellation event again adds no duplicate row. A failed insert is logged with
+                // its message.
                 if (!miraVia.ExisteDados<CANCELADA>("CNPJ='" + Escapar(notaCancelada.Cnpj) + "' and chNfe='" + Escapar(notaCancelada.chNfe) + "'"))
                 {
-                    Config.Log.Add(miraVia.MsgRetorno, "ERRO", TipoLog.Erro, false);
-
-                    miraVia.Insert(notaCancelada);
+                    if (miraVia.Insert(notaCancelada) < 1)
+                        Config.Log.Add(miraVia.MsgRetorno, "ERRO", TipoLog.Erro, false);
                 }
             }
         }
@@ -447,6 +450,7 @@ namespace DaldaLia
                 }
                 else if (tipo == TipoImpressao.Print)
                 {
+                    bool confirmado = true;
                     if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Padrao)
                     {
                         var FPrinterSettings = new System.Drawing.Printing.PrinterSettings();
@@ -457,7 +461,8 @@ namespace DaldaLia
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Selecionar)
                     {
                         frmImpressao printer = new frmImpressao();
-                        printer.ShowDialog();
+                        confirmado = printer.ShowDialog() == DialogResult.OK;
+                        printer.Dispose();
                         arrel.PrintSettings.Copies = (int)printer.FPrinterSettings.Copies;
                         arrel.PrintSettings.Collate = printer.FPrinterSettings.Collate;
                         arrel.PrintSettings.PrintToFile = printer.FPrinterSettings.PrintToFile;
@@ -478,7 +483,8 @@ namespace DaldaLia
                         arrel.PrintSettings.ShowDialog = false;
                     }
                     arrel.FileName = nomeXml;
-                    arrel.Print(true);
+                    if (confirmado)
+                        arrel.Print(true);
                 }
                 else
                     arrel.Mostrar();
@@ -522,7 +528,7 @@ namespace DaldaLia
         private static int widthCodigo(NFE_ xml)
         {
             int maior = 0;
-            Font sizeConvert = new Font("Arial", 7, FontStyle.Regular);
+            using Font sizeConvert = new Font("Arial", 7, FontStyle.Regular);
 
             if (xml.prod.Count < 1)
                 return 0;

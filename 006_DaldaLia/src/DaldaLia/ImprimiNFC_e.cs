@@ -173,6 +173,7 @@ namespace DaldaLia
                     }
                     else if (tipo == TipoImpressao.Print)
                     {
+                        bool confirmado = true;
                         //se não tiver nenhum impressora selecionada selecicona a primeira disponivel
                         if ((int)Config.Instancia.EmpresaSelecionada.ConfNFCe.confImp == 0)
                         {
@@ -184,9 +185,9 @@ namespace DaldaLia
                         else if (Config.Instancia.EmpresaSelecionada.ConfNFCe.confImp == Enums.Impressora.Selecionar)
                         {
                             frmImpressao imp = new frmImpressao();
-                            // The dialog's settings are copied even if the user closes it without
-                            // confirming.
-                            imp.ShowDialog();
+                            // Closing the dialog without confirming prints nothing.
+                            confirmado = imp.ShowDialog() == DialogResult.OK;
+                            imp.Dispose();
                             Rel.PrintSettings.Copies = imp.FPrinterSettings.Copies;
                             Rel.PrintSettings.Collate = imp.FPrinterSettings.Collate;
                             Rel.PrintSettings.PrintToFile = imp.FPrinterSettings.PrintToFile;
@@ -209,7 +210,8 @@ namespace DaldaLia
                         // The print job gets the DANFE base name for print-to-file and spooler
                         // naming.
                         Rel.FileName = arqDanfe;
-                        Rel.Print(true);
+                        if (confirmado)
+                            Rel.Print(true);
                     }
                     else
                         Rel.Mostrar();
@@ -273,11 +275,11 @@ namespace DaldaLia
             {
                 string levelText = lista[i].xProd;
                 Size textSize = TextRenderer.MeasureText(levelText, font);
-                // A name 940 px or wider adds nothing to the count.
                 if (textSize.Width < 235) qtd += 1;
                 else if (textSize.Width < 471) qtd += 2;
                 else if (textSize.Width < 706) qtd += 3;
                 else if (textSize.Width < 940) qtd += 4;
+                else qtd += textSize.Width / 235 + 1;
             }
 
             return qtd;
@@ -304,8 +306,9 @@ namespace DaldaLia
                     var textSize = TextRenderer.MeasureText(novaLinha, font);
                     if (textSize.Width > 330)
                     {
-                        // If the measured prefix has no space, pos is -1 and Substring throws.
+                        // A prefix with no space but a leading one breaks the word at the width.
                         int pos = novaLinha.LastIndexOf(' ');
+                        if (pos < 1) pos = novaLinha.Length - 1;
                         dados += primeiraLinha ? "." + "    " + novaLinha.Substring(0, pos) + "\n" : "." + "              " + novaLinha.Substring(0, pos) + "\n";
                         // Resets to 0 so measuring restarts on the shortened remainder; the loop's
                         // increment makes the next prefix one character long.

@@ -628,6 +628,9 @@ namespace DaldaLia
             }
             catch (Exception e)
             {
+                // The copied PDF goes too, so a later attempt queues the document again.
+                if (File.Exists(camNovoPDF))
+                    File.Delete(camNovoPDF);
                 Config.Log.Add("Erro ao criar aquivo para envio ao cliente. Erro:" + e.Message, "ERROR", Log.TipoLog.Erro);
                 return false;
             }

@@ -42,8 +42,11 @@ namespace GeraLogo
       base.OnSizeChanged(e);
       if (imgLoc != null)
       {
-        // Each size change rebuilds the bitmap from imgLoc at the new height and width.
+        // Each size change rebuilds the bitmap from imgLoc at the new height and width, and frees
+        // the one it replaces.
+        Image anterior = this.Image;
         this.Image = EscalaTamanho(imgLoc, this.Height, this.Width);
+        if (anterior != imgLoc) anterior?.Dispose();
       }
     }
 

@@ -32,11 +32,12 @@ namespace GeraLogo
         private void txtWidth_KeyPress(object sender, KeyPressEventArgs e)
         {
 
-            // Both size boxes share this handler, so Enter in either one reapplies both values.
+            // Both size boxes share this handler, so Enter in either one reapplies both values; a
+            // box that holds no number keeps its size.
             if (e.KeyChar == 13)
             {
-                pnpControl.Height = int.Parse(txtWidth.Text);
-                pnpControl.Width = int.Parse(txtHeight.Text);
+                pnpControl.Height = int.TryParse(txtWidth.Text, out int altura) ? altura : pnpControl.Height;
+                pnpControl.Width = int.TryParse(txtHeight.Text, out int largura) ? largura : pnpControl.Width;
             }
         }
 
@@ -116,12 +117,12 @@ namespace GeraLogo
                     Image = System.Drawing.Image.FromFile(ofd.FileName)
                 };
                 pnpControl.Controls.Add(pc);
+                // Names stay unique only through these counters: images start at img0 and text at
+                // text1. Lookups match Name against the combo text, so every control with that name
+                // gets updated.
+                cbbComp.Items.Add("img" + CImg.ToString());
+                CImg = CImg + 1;
             }
-            // Names stay unique only through these counters: images start at img0 and text at
-            // text1. Lookups match Name against the combo text, so every control with that name
-            // gets updated.
-            cbbComp.Items.Add("img" + CImg.ToString());
-            CImg = CImg + 1;
             this.Refresh();
         }
 
@@ -175,7 +176,8 @@ namespace GeraLogo
         }
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            if (keyData == Keys.Delete)
+            // Delete typed in a size box or the grid stays there.
+            if (keyData == Keys.Delete && !txtWidth.Focused && !txtHeight.Focused && !dgwControl.ContainsFocus)
             {
                 // Tag is read as the selected canvas item. For anything else, Delete only
                 // refreshes.
@@ -188,8 +190,10 @@ namespace GeraLogo
                 {
                     // A text item with part of its text selected stays on the canvas.
                     if (((LBTexto)Tag).SelectedText.Length < 1)
+                    {
                         pnpControl.Controls.Remove((LBTexto)Tag);
-                    cbbComp.Items.Remove(((LBTexto)Tag).Name);
+                        cbbComp.Items.Remove(((LBTexto)Tag).Name);
+                    }
                 }
                 this.Refresh();
             }
@@ -301,17 +305,16 @@ namespace GeraLogo
         private void GetImage()
         {
             Bitmap bmp = null;
-            Graphics source = this.CreateGraphics();
+            using Graphics source = this.CreateGraphics();
             Size size = pnpControl.Size;
             bmp = new Bitmap(size.Width, size.Height, source);
-            Graphics dest = Graphics.FromImage(bmp);
+            using Graphics dest = Graphics.FromImage(bmp);
             IntPtr hdc = source.GetHdc();
             IntPtr hdc2 = dest.GetHdc();
             // Copies from the form's own device context at the canvas position, so whatever is on
             // screen over the canvas at that moment, such as the expanded property panel, ends up
-            // in the image. It copies 5 pixels less each way: a 290 by 140 canvas fills only 285
-            // by 135 of the bitmap.
-            BitBlt(hdc2, 0, 0, pnpControl.Width - 5, pnpControl.Height - 5, hdc, pnpControl.Left, pnpControl.Top, 13369376);
+            // in the image.
+            BitBlt(hdc2, 0, 0, pnpControl.Width, pnpControl.Height, hdc, pnpControl.Left, pnpControl.Top, 13369376);
             // Both handles must be released before the bitmap is saved, because a Graphics stays
             // locked while its handle is out.
             source.ReleaseHdc(hdc);
@@ -320,10 +323,10 @@ namespace GeraLogo
             sfd.Filter = "Imagem BMP (.bmp)|*.bmp|Imagem JPEG (.jpeg)|*.jpeg|Imagem JPG (.jpg)|*.jpg  |Imagem PNG (.png)|*.png ";
             if (sfd.ShowDialog() == DialogResult.OK)
             {
-                // Saving with only a path does not pick the format from the extension chosen in
-                // the dialog.
-                bmp.Save(sfd.FileName);
+                // The format follows the type chosen in the dialog.
+                bmp.Save(sfd.FileName, new[] { System.Drawing.Imaging.ImageFormat.Bmp, System.Drawing.Imaging.ImageFormat.Jpeg, System.Drawing.Imaging.ImageFormat.Jpeg, System.Drawing.Imaging.ImageFormat.Png }[sfd.FilterIndex - 1]);
             }
+            bmp.Dispose();
         }
 
         private void pnpControl_SizeChanged(object sender, EventArgs e)

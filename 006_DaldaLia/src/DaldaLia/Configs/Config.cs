@@ -146,8 +146,9 @@ namespace DaldaLia.Configs
                 {
                     string confJS = reader.ReadToEnd();
                     reader.Close();
-                    // The object read from file becomes the singleton.
-                    instance = Newtonsoft.Json.JsonConvert.DeserializeObject<Config>(confJS);
+                    // The object read from file becomes the singleton; an empty or null file keeps
+                    // the defaults.
+                    instance = Newtonsoft.Json.JsonConvert.DeserializeObject<Config>(confJS) ?? this;
                     if (instance != null)
                     {
                         // When the saved folder is missing, the executable's folder is used and
@@ -191,11 +192,11 @@ namespace DaldaLia.Configs
 
                 StreamReader leitor = new StreamReader(Instancia.ConfigEmail);
                 string arquivo = leitor.ReadToEnd();
+                leitor.Close();
                 // An empty file returns before the list is cleared, so any accounts already held
                 // are kept.
                 if (string.IsNullOrEmpty(arquivo))
                 {
-                    leitor.Close();
                     return;
                 }
 
@@ -203,7 +204,6 @@ namespace DaldaLia.Configs
                     Utilitario.geraDescriptografia(
                         EMailEF.chaveMDEmail,
                         arquivo));
-                leitor.Close();
 
 
                 // Cleared before refilling, so loading again does not duplicate accounts.
@@ -348,7 +348,7 @@ namespace DaldaLia.Configs
             catch (Exception ex)
             { Util.Erro.Show(ex, "Erro ocorrido", "---"); }
 
-            return versionInfo.FileVersion;
+            return versionInfo?.FileVersion;
         }
         /// <summary>
         /// A BaseDados shorter than 10 characters counts as not configured: the user is warned and

@@ -67,9 +67,8 @@ namespace DaldaLia.EMail
             NameRemetente = nameRemetente;
             EmailDestinatario = emailDestinatario;
             NameDestinatario = nameDestinatario;
-            // The password arrives encrypted and is stored decrypted, so PassWord holds plain text
-            // on instances built through this constructor.
-            PassWord = Utilitario.geraDescriptografia(chaveMDEmail, passWord);
+            // The password arrives encrypted and is kept so, as the send methods decrypt it.
+            PassWord = passWord;
             ServidorPop = servidorPop;
             this.servidorSMTP = servidorSMTP;
             EmailCC = emailCC;
@@ -304,8 +303,7 @@ namespace DaldaLia.EMail
                     xmlTextWriter.WriteEndElement();
 
                     xmlTextWriter.WriteStartElement("pas");
-                    // PassWord is encrypted as currently held. Instances built by the full
-                    // constructor hold it decrypted at this point.
+                    // PassWord is held encrypted, and is encrypted once more here.
                     xmlTextWriter.WriteString(Utilitario.geraCriptografia(chaveMDEmail, email.PassWord));
                     xmlTextWriter.WriteEndElement();
 
@@ -424,6 +422,8 @@ namespace DaldaLia.EMail
             }
             finally
             {
+                msg.Dispose();
+                smtp.Dispose();
                 msg = null;
             }
             return mensagemRetorno;

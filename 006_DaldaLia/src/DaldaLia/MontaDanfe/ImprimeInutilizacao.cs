@@ -82,7 +82,7 @@ namespace DaldaLia.MontaDanfe
                 }
                 else
                 {
-                    nome = prefix + Utilitario.removeCaracter(xml.chNFe) + xml.serie + "-procEventoNFe";
+                    nome = prefix + xml.nNFIni + "-" + xml.nNFFin + xml.serie + "-procEventoNFe";
                 }
 
                 // Opens the template designer before output when report editing is on.
@@ -100,6 +100,7 @@ namespace DaldaLia.MontaDanfe
 
                     else if (tipo == TipoImpressao.Print)
                     {
+                        bool confirmado = true;
                         relatorio.FileName = nome;
                         // The default printer is read from a fresh PrinterSettings, which holds
                         // the system default.
@@ -110,10 +111,11 @@ namespace DaldaLia.MontaDanfe
                         }
                         else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Selecionar)
                         {
-                            // Print options are taken from whatever the dialog leaves in
-                            // FPrinterSettings.
+                            // Print options are taken from the confirmed dialog; closing it
+                            // without confirming prints nothing.
                             frmImpressao frmImp = new frmImpressao();
-                            frmImp.ShowDialog();
+                            confirmado = frmImp.ShowDialog() == System.Windows.Forms.DialogResult.OK;
+                            frmImp.Dispose();
                             relatorio.PrintSettings.Copies = frmImp.FPrinterSettings.Copies;
                             relatorio.PrintSettings.Collate = frmImp.FPrinterSettings.Collate;
                             relatorio.PrintSettings.PrintToFile = frmImp.FPrinterSettings.PrintToFile;
@@ -140,7 +142,8 @@ namespace DaldaLia.MontaDanfe
                         // Set again so every printer branch prints under the same document name.
                         relatorio.FileName = nome;
                         // Any tipo other than PDF or Print shows the report on screen.
-                        relatorio.Print(true);
+                        if (confirmado)
+                            relatorio.Print(true);
                     }
                     else
                         relatorio.Mostrar();

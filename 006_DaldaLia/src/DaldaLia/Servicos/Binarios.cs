@@ -41,8 +41,8 @@ namespace DaldaLia.Servicos
         }
 
         /// <summary>
-        /// Errors are swallowed; success is judged by whether the target file exists afterwards, so
-        /// an earlier copy counts as success.
+        /// A failed copy returns false; otherwise success is judged by whether the target file exists
+        /// afterwards.
         /// </summary>
         private static bool binario(string arquivo)
         {
@@ -70,12 +70,12 @@ namespace DaldaLia.Servicos
                     System.Security.AccessControl.FileSystemRights.ReadAndExecute, System.Security.AccessControl.AccessControlType.Allow));
                     System.IO.Directory.SetAccessControl(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia"), dr1);
                 }
-                // The source is a relative name, resolved against the current working directory,
-                // not the startup path.
-                File.Copy(arquivo, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia", arquivo), true);
+                // The source sits in the application's startup folder, whatever the working directory.
+                File.Copy(Path.Combine(Application.StartupPath, arquivo), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia", arquivo), true);
             }
             catch (Exception)
             {
+                return false;
             }
             
             return File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia", arquivo));

@@ -97,8 +97,7 @@ namespace DaldaLia.Servicos
             {
                 return false;
             }
-            // Status is the value cached when the controller was fetched; it is not refreshed
-            // here.
+            servico.Refresh();
             return servico.Status == ServiceControllerStatus.Running || servico.Status == ServiceControllerStatus.ContinuePending || servico.Status == ServiceControllerStatus.StartPending;
         }
     }

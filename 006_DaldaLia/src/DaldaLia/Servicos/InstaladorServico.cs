@@ -60,23 +60,24 @@ namespace DaldaLia.Servicos
             try
             {
                 IntPtr sc_handle = OpenSCManager(null, null, SC_MANAGER_CREATE_SERVICE);
-                // ToInt32 on a pointer handle throws an overflow in a 64-bit process if the handle
-                // exceeds int range.
-                if (sc_handle.ToInt32() != 0)
+                if (sc_handle != IntPtr.Zero)
                 {
                     // The service runs in its own process and starts automatically at boot.
                     IntPtr sv_handle = CreateService(sc_handle, svcName, svcDispName, SERVICE_ALL_ACCESS, SERVICE_WIN32_OWN_PROCESS, SERVICE_AUTO_START, SERVICE_ERROR_NORMAL, svcPath, null, 0, null, null, null);
 
-                    if (sv_handle.ToInt32() == 0)
+                    if (sv_handle == IntPtr.Zero)
                     {
                         CloseServiceHandle(sc_handle);
                         return false;
                     }
                     else
                     {
-                        // Returning here leaves both handles open.
                         if (!run)
+                        {
+                            CloseServiceHandle(sv_handle);
+                            CloseServiceHandle(sc_handle);
                             return true;
+                        }
                         //	SERVICE_DEMAND_START (start manually), SERVICE_AUTO_START (Start automatic)
                         //	still need to start the service
                         int i = StartService(sv_handle, 0, null);
@@ -84,11 +85,14 @@ namespace DaldaLia.Servicos
                         if (i == 0)
                         {
                             // If starting fails, false is returned although the service has
-                            // already been created, and both handles stay open.
+                            // already been created.
+                            CloseServiceHandle(sv_handle);
+                            CloseServiceHandle(sc_handle);
                             return false;
                         }
                         else
                         {
+                            CloseServiceHandle(sv_handle);
                             CloseServiceHandle(sc_handle);
                             return true;
                         }
@@ -108,14 +112,15 @@ namespace DaldaLia.Servicos
         {
             int GENERIC_WRITE = 0x40000000;
             IntPtr sc_hndl = OpenSCManager(null, null, GENERIC_WRITE);
-            if (sc_hndl.ToInt32() != 0)
+            if (sc_hndl != IntPtr.Zero)
             {
                 int DELETE = 0x10000;
                 // Requests only DELETE access on the service, which is all DeleteService needs.
                 IntPtr svc_hndl = OpenService(sc_hndl, svcName, DELETE);
-                if (svc_hndl.ToInt32() != 0)
+                if (svc_hndl != IntPtr.Zero)
                 {
                     int i = DeleteService(svc_hndl);
+                    CloseServiceHandle(svc_hndl);
                     if (i != 0)
                     {
                         CloseServiceHandle(sc_hndl);
@@ -133,7 +138,10 @@ namespace DaldaLia.Servicos
                     }
                 }
                 else
+                {
+                    CloseServiceHandle(sc_hndl);
                     return false;
+                }
             }
             else
                 return false;
@@ -156,9 +164,11 @@ namespace DaldaLia.Servicos
                     // "SYSTEM\CurrentControlSet\Services\" for the AtualizaSrv key.
                     for (int i = 0; i < splits.Length - 1; i++)
                         caminho += splits[i] + (i < (splits.Length - 1) ? "\\" : "");
-                    var reg = Registry.LocalMachine.OpenSubKey(caminho, true);
-                    var nomes = reg.GetSubKeyNames();
-                    reg.DeleteSubKeyTree(splits[splits.Length - 1], false);
+                    using (var reg = Registry.LocalMachine.OpenSubKey(caminho, true))
+                    {
+                        var nomes = reg.GetSubKeyNames();
+                        reg.DeleteSubKeyTree(splits[splits.Length - 1], false);
+                    }
                     return true;
                 }
                 catch
