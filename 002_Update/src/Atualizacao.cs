@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
+using System.Configuration;
 using System.Diagnostics;
 using System.Text;
 using WinSCP;
@@ -66,8 +67,8 @@ namespace Update
                 {
                     Protocol = Protocol.Ftp,
                     HostName = host,
-                    UserName = "userftp",
-                    Password = "<FTP_PASSWORD>",
+                    UserName = ConfigurationManager.AppSettings["FtpUsuario"],
+                    Password = ConfigurationManager.AppSettings["FtpSenha"],
                     PortNumber = 2225                    
                 };
 
@@ -101,8 +102,8 @@ namespace Update
                 {
                     Protocol = Protocol.Ftp,
                     HostName = host,
-                    UserName = "userftp",
-                    Password = "<FTP_PASSWORD>",
+                    UserName = ConfigurationManager.AppSettings["FtpUsuario"],
+                    Password = ConfigurationManager.AppSettings["FtpSenha"],
                     PortNumber = 2225
                 };                
                 

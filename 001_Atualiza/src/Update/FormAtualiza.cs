@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -56,8 +57,8 @@ namespace Update
                 {
                     Protocol = WinSCP.Protocol.Ftp,
                     HostName = server,
-                    UserName = "userftp",
-                    Password = "<FTP_PASSWORD>",
+                    UserName = ConfigurationManager.AppSettings["FtpUsuario"],
+                    Password = ConfigurationManager.AppSettings["FtpSenha"],
                     PortNumber = 2225
                 };
                 using (Session session = new Session())
@@ -96,8 +97,8 @@ namespace Update
                 {
                     Protocol = WinSCP.Protocol.Ftp,
                     HostName = server,
-                    UserName = "userftp",
-                    Password = "<FTP_PASSWORD>",
+                    UserName = ConfigurationManager.AppSettings["FtpUsuario"],
+                    Password = ConfigurationManager.AppSettings["FtpSenha"],
                     PortNumber = 2225
                 };
 
