@@ -196,12 +196,12 @@ namespace DaldaLia
                     {
                         frmImpressao printer = new frmImpressao();
                         confirmado = printer.ShowDialog() == DialogResult.OK;
-                        printer.Dispose();
                         arrel.PrintSettings.Copies = (int)printer.FPrinterSettings.Copies;
                         arrel.PrintSettings.Collate = printer.FPrinterSettings.Collate;
                         arrel.PrintSettings.PrintToFile = printer.FPrinterSettings.PrintToFile;
                         arrel.PrintSettings.PrinterName = printer.FPrinterSettings.PrinterName;
                         arrel.PrintSettings.Duplex = printer.FPrinterSettings.Duplex;
+                        printer.Dispose();
                     }
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Especifica)
                     {
@@ -462,12 +462,12 @@ namespace DaldaLia
                     {
                         frmImpressao printer = new frmImpressao();
                         confirmado = printer.ShowDialog() == DialogResult.OK;
-                        printer.Dispose();
                         arrel.PrintSettings.Copies = (int)printer.FPrinterSettings.Copies;
                         arrel.PrintSettings.Collate = printer.FPrinterSettings.Collate;
                         arrel.PrintSettings.PrintToFile = printer.FPrinterSettings.PrintToFile;
                         arrel.PrintSettings.PrinterName = printer.FPrinterSettings.PrinterName;
                         arrel.PrintSettings.Duplex = printer.FPrinterSettings.Duplex;
+                        printer.Dispose();
                     }
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Especifica)
                     {

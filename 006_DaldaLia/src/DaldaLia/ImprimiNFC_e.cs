@@ -187,12 +187,12 @@ namespace DaldaLia
                             frmImpressao imp = new frmImpressao();
                             // Closing the dialog without confirming prints nothing.
                             confirmado = imp.ShowDialog() == DialogResult.OK;
-                            imp.Dispose();
                             Rel.PrintSettings.Copies = imp.FPrinterSettings.Copies;
                             Rel.PrintSettings.Collate = imp.FPrinterSettings.Collate;
                             Rel.PrintSettings.PrintToFile = imp.FPrinterSettings.PrintToFile;
                             Rel.PrintSettings.PrinterName = imp.FPrinterSettings.PrinterName;
                             Rel.PrintSettings.Duplex = imp.FPrinterSettings.Duplex;
+                            imp.Dispose();
                         }
                         else if (Config.Instancia.EmpresaSelecionada.ConfNFCe.confImp == Enums.Impressora.Especifica)
                         {

@@ -115,12 +115,12 @@ namespace DaldaLia.MontaDanfe
                             // without confirming prints nothing.
                             frmImpressao frmImp = new frmImpressao();
                             confirmado = frmImp.ShowDialog() == System.Windows.Forms.DialogResult.OK;
-                            frmImp.Dispose();
                             relatorio.PrintSettings.Copies = frmImp.FPrinterSettings.Copies;
                             relatorio.PrintSettings.Collate = frmImp.FPrinterSettings.Collate;
                             relatorio.PrintSettings.PrintToFile = frmImp.FPrinterSettings.PrintToFile;
                             relatorio.PrintSettings.PrinterName = frmImp.FPrinterSettings.PrinterName;
                             relatorio.PrintSettings.Duplex = frmImp.FPrinterSettings.Duplex;
+                            frmImp.Dispose();
 
                         }
                         else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Especifica)
