@@ -213,7 +213,7 @@ namespace Tests
                 Assert.True(File.Exists(Path.Combine(erroEnv, "777.pdf")));
                 Assert.True(File.Exists(Path.Combine(erroEnv, "777.xml")));
                 var registro = new XmlDocument();
-                registro.Load(Path.Combine(erroEnv, Ambiente.Cnpj + "7775501.err"));
+                registro.Load(Path.Combine(erroEnv, Ambiente.Cnpj + "_777_55_01.err"));
                 var campos = registro.DocumentElement.ChildNodes.Cast<XmlNode>().ToDictionary(n => n.Name, n => n.InnerText);
                 Assert.Equal("777", campos["numnota"]);
                 Assert.Equal(Ambiente.Cnpj, campos["idmail"]);

@@ -140,9 +140,9 @@ namespace DraraRo
                     sr = new StreamReader(ms);
                     string content = sr.ReadToEnd();
 
-                    // The record name joins IdEmail, number, model and series with no separator,
-                    // e.g. "12" + "345" + "55" + "1" gives "12345551.err".
-                    StreamWriter arq = new StreamWriter(Utilitario.caminhoEXE() + "Emails\\ErroEnv\\" + env.IdEmail + env.numero + env.Modelo + env.Serie + ".err");
+                    // The record name joins IdEmail, number, model and series with "_", e.g.
+                    // "12", "345", "55" and "1" give "12_345_55_1.err".
+                    StreamWriter arq = new StreamWriter(Utilitario.caminhoEXE() + "Emails\\ErroEnv\\" + env.IdEmail + "_" + env.numero + "_" + env.Modelo + "_" + env.Serie + ".err");
 
                     arq.Write(content);
                     arq.Flush();
