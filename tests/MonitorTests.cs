@@ -110,7 +110,7 @@ namespace Tests
                 MimeMessage msg = Mensagens(para).Single();
                 Assert.Equal("Nota Fiscal Eletrônica 1234 - vendas", msg.Subject);
                 Assert.Equal("vendas@exemplo.local", msg.From.Mailboxes.First().Address);
-                Assert.Contains("Prezado Cliente Teste SA, segue Nota Fiscal Eletrônica Número 1234 série 01 de " + DateTime.Now.ToString("dd/MM/yyyy"), msg.TextBody);
+                Assert.Contains("Prezado Cliente Teste SA, segue Nota Fiscal Eletrônica Número 1234 série 01 de 15/03/2024", msg.TextBody);
                 Assert.Equal(2, msg.Attachments.Count());
                 Assert.Contains(msg.Attachments, a => a.ContentDisposition.FileName.EndsWith("-danfe.pdf"));
                 Assert.Contains(msg.Attachments, a => a.ContentDisposition.FileName.EndsWith("-danfe.xml"));
@@ -222,7 +222,7 @@ namespace Tests
                 Assert.Equal("55", campos["modelo"]);
                 Assert.Equal("01", campos["serie"]);
                 Assert.EndsWith("777.pdf", campos["pdf"]);
-                Assert.Equal(DateTime.Now.ToString("dd/MM/yyyy"), campos["data"]);
+                Assert.Equal("15/03/2024", campos["data"]);
 
                 Assert.True(File.Exists(Path.Combine(pasta, "Emails", "Enviar", "erro1.proc")));
                 string log = string.Concat(Directory.GetFiles(Path.Combine(pasta, "Logs"), "Monitor_*_Erro.log").Select(File.ReadAllText));

@@ -432,15 +432,14 @@ namespace DaldaLia
                 {
                     // When a PDF of the same name already exists, the new export is saved with a
                     // "Copia-" prefix and the first one is kept.
+                    string pdfExportado = camPDF + @"\" + nomeXml;
                     if (File.Exists(camPDF + "\\" + nomeXml))
-                        arrel.Export(camPDF + @"\" + @"Copia-" + nomeXml);
-                    else
-                        arrel.Export(camPDF + @"\" + nomeXml);
+                        pdfExportado = camPDF + @"\" + @"Copia-" + nomeXml;
+                    arrel.Export(pdfExportado);
 
-                    // The e-mail copy always uses the unprefixed PDF path, even when the export
-                    // above wrote a "Copia-" file.
+                    // The e-mail copy is the file just exported, queued under the unprefixed name.
                     if (Config.Instancia.EmpresaSelecionada.ConfNfe.enviarEmail)
-                        CopiaDanfe.CopyDanfe(camPDF + @"\" + nomeXml, nomeXml, copyXml, xml.dest.email,
+                        CopiaDanfe.CopyDanfe(pdfExportado, nomeXml, copyXml, xml.dest.email,
                         Util.Utilitario.removeCaracter(xml.ide.nNF.ToString().PadLeft(9,'0')),
                         xml.dest.xNome,
                         xml.ide.dhEmi.ToString("dd/MM/yyyy"),

@@ -42,9 +42,8 @@ namespace DaldaLia
                 string documento = string.IsNullOrWhiteSpace(NFCe.dest.CNPJ) ? "" : "CNPJ: " + NFCe.dest.CNPJ;
                 documento = string.IsNullOrWhiteSpace(NFCe.dest.CPF) ? documento : "CPF: " + NFCe.dest.CPF;
                 xNome = "CONSUMIDOR " + documento;
-                // The document line is prepended to the recipient name, so NFCe.dest.xNome is
-                // changed on the caller's object and a second print call prepends it again.
-                NFCe.dest.xNome = xNome + "\n" + NFCe.dest.xNome;
+                // The document line is printed above the recipient name; NFCe.dest.xNome stays.
+                xNome = xNome + "\n" + NFCe.dest.xNome;
             }
             // Discount takes priority over other charges and is passed negated, so vDesc 5.00
             // gives -5.00; vOutro is only used when there is no discount.
@@ -76,8 +75,8 @@ namespace DaldaLia
                 Rel.DefinirParametros("infAdic", (NFCe.infAdic.infCpl.Contains("#") ? NFCe.infAdic.infCpl.Replace('#', '\n') : NFCe.infAdic.infCpl) + "\n");
                 Rel.DefinirParametros("Chave", NFCe.ide.chave);
 
-                Rel.DefinirParametros("xNomeDest", string.IsNullOrWhiteSpace(NFCe.dest.xNome) ? xNome : NFCe.dest.xNome);
-                Rel.DefinirParametros("EnderecoDest", string.IsNullOrWhiteSpace(NFCe.dest.xNome) ? xNome : NFCe.dest.xNome + "\n" + NFCe.dest.enderDest.xLgr + " " + NFCe.dest.enderDest.nro + " \n" +
+                Rel.DefinirParametros("xNomeDest", xNome);
+                Rel.DefinirParametros("EnderecoDest", string.IsNullOrWhiteSpace(NFCe.dest.xNome) ? xNome : xNome + "\n" + NFCe.dest.enderDest.xLgr + " " + NFCe.dest.enderDest.nro + " \n" +
                                                             NFCe.dest.enderDest.xCpl + " " + NFCe.dest.enderDest.xBairro + "\n" + NFCe.dest.enderDest.xMun + "-" + NFCe.dest.enderDest.UF +
                                                             " " + NFCe.dest.enderDest.CEP + "\n" + NFCe.dest.enderDest.fone);
 
@@ -160,14 +159,13 @@ namespace DaldaLia
                     if (tipo == TipoImpressao.Expot)
                     {
                         // When a DANFE with this name already exists, the export goes to a
-                        // "Copia-" file, but CopyDanfe below is still given the original file
-                        // name.
+                        // "Copia-" file, and CopyDanfe below queues the file just exported.
+                        string pdfExportado = CaminhoDanfe + @"\" + arqDanfe;
                         if (File.Exists(CaminhoDanfe + @"\" + arqDanfe))
-                            Rel.Export(CaminhoDanfe + @"\Copia-" + arqDanfe);
-                        else
-                            Rel.Export(CaminhoDanfe + @"\" + arqDanfe);
+                            pdfExportado = CaminhoDanfe + @"\Copia-" + arqDanfe;
+                        Rel.Export(pdfExportado);
 
-                        CopiaDanfe.CopyDanfe(CaminhoDanfe + @"\" + arqDanfe, arqDanfe, arqXML, NFCe.dest.email, Utilitario.removeCaracter(NFCe.ide.nNF.ToString().PadLeft(9, '0')),
+                        CopiaDanfe.CopyDanfe(pdfExportado, arqDanfe, arqXML, NFCe.dest.email, Utilitario.removeCaracter(NFCe.ide.nNF.ToString().PadLeft(9, '0')),
                                             NFCe.dest.xNome, NFCe.ide.dhEmi.ToString("dd/MM/yyyy"), Utilitario.removeCaracter(Config.Instancia.EmpresaSelecionada.cnpj), NFCe.ide.mod.ToString(),
                                             NFCe.ide.serie.ToString(),false);
                     }

@@ -604,8 +604,7 @@ namespace DaldaLia
                     xmlw.WriteString(reenviar ? "1" : "0");
                     xmlw.WriteEndElement();
                     xmlw.WriteStartElement("data");
-                    // The date written is today's date, not pData, which this method never uses.
-                    xmlw.WriteString(DateTime.Now.ToString("dd/MM/yyyy"));
+                    xmlw.WriteString(pData);
                     xmlw.WriteEndElement();
                     xmlw.WriteEndElement();
                     xmlw.Flush();

@@ -43,7 +43,7 @@ namespace DaldaLia
             // Only the first descendant with this tag name is read, at any depth, so a repeated
             // tag elsewhere in the element is ignored.
             if (((XmlElement)element).GetElementsByTagName(tag)[0] != null)
-                return ReverterFiltroTextoXML(((XmlElement)element).GetElementsByTagName(tag)[0].InnerText);
+                return ((XmlElement)element).GetElementsByTagName(tag)[0].InnerText.Trim();
             return "";
         }
 
@@ -54,8 +54,8 @@ namespace DaldaLia
         /// </summary>
         private string ReverterFiltroTextoXML(string aTexto)
         {
-            // "&amp;" is replaced first, so text already decoded by InnerText may be decoded a
-            // second time, e.g. "&amp;lt;" ends as "<".
+            // Only for text still escaped: readValue does not call it, as InnerText is already
+            // decoded ("&amp;lt;" in the file reads "&lt;").
             aTexto = aTexto.Replace("&amp;", "&");
             aTexto = aTexto.Replace("&lt;", "<");
             aTexto = aTexto.Replace("&gt;", ">");
