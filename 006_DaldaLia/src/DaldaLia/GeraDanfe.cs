@@ -433,7 +433,7 @@ namespace DaldaLia
                     // When a PDF of the same name already exists, the new export is saved with a
                     // "Copia-" prefix and the first one is kept.
                     string pdfExportado = camPDF + @"\" + nomeXml;
-                    if (File.Exists(camPDF + "\\" + nomeXml))
+                    if (File.Exists(pdfExportado))
                         pdfExportado = camPDF + @"\" + @"Copia-" + nomeXml;
                     arrel.Export(pdfExportado);
 

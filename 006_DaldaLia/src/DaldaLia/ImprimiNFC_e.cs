@@ -161,7 +161,7 @@ namespace DaldaLia
                         // When a DANFE with this name already exists, the export goes to a
                         // "Copia-" file, and CopyDanfe below queues the file just exported.
                         string pdfExportado = CaminhoDanfe + @"\" + arqDanfe;
-                        if (File.Exists(CaminhoDanfe + @"\" + arqDanfe))
+                        if (File.Exists(pdfExportado))
                             pdfExportado = CaminhoDanfe + @"\Copia-" + arqDanfe;
                         Rel.Export(pdfExportado);
 

@@ -41,30 +41,11 @@ namespace DaldaLia
         protected string readValue(object element, string tag)
         {
             // Only the first descendant with this tag name is read, at any depth, so a repeated
-            // tag elsewhere in the element is ignored.
+            // tag elsewhere in the element is ignored. InnerText comes already decoded.
             if (((XmlElement)element).GetElementsByTagName(tag)[0] != null)
                 return ((XmlElement)element).GetElementsByTagName(tag)[0].InnerText.Trim();
             return "";
         }
-
-        #region Filtro XML
-
-        /// <summary>
-        ///     Converte em estrutura de string não permitida em arquivo XML.
-        /// </summary>
-        private string ReverterFiltroTextoXML(string aTexto)
-        {
-            // Only for text still escaped: readValue does not call it, as InnerText is already
-            // decoded ("&amp;lt;" in the file reads "&lt;").
-            aTexto = aTexto.Replace("&amp;", "&");
-            aTexto = aTexto.Replace("&lt;", "<");
-            aTexto = aTexto.Replace("&gt;", ">");
-            aTexto = aTexto.Replace("&quot;", "\"");
-            aTexto = aTexto.Replace("&#39;", "'");
-            return aTexto.Trim();
-        }
-
-        #endregion
 
         /// <summary>
         /// Returns null when the file is missing; callers must check before using the result.
