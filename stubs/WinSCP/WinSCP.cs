@@ -1,6 +1,6 @@
 // STAND-IN for WinSCP's .NET library (WinSCPnet), which no registry serves and which drives the
 // WinSCP program. It is not the maker's library: it keeps only the members the updaters
-// (001_Atualiza, 002_Update) call, written from those callers, and does the FTP transfers itself
+// (Atualiza, Update) call, written from those callers, and does the FTP transfers itself
 // by handing on to FluentFTP. As in the original, a failed transfer is reported by
 // TransferOperationResult.Check, not by GetFiles or PutFiles.
 using System;
