@@ -13,19 +13,19 @@ namespace Atualiza
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            string caminh = "";
+            string caminho = "";
             if (par != null && par.Length > 0)
             {
                 for (int i = 0; i < par.Length; i++)
                 {
                     if (!string.IsNullOrWhiteSpace(par[i]) && System.IO.Directory.Exists(par[i]))
                     {
-                        caminh = par[i];
+                        caminho = par[i];
                     }
                 }
             }
-            MessageBox.Show("caminho:" + caminh);
-            Application.Run(new frmAtualiza(caminh));
+            MessageBox.Show("caminho:" + caminho);
+            Application.Run(new frmAtualiza(caminho));
         }
     }
 }

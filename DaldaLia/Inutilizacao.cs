@@ -643,7 +643,7 @@ namespace DaldaLia
             try
             {
                 Config.Log.Add("Vai iniciar monitor", "Monitor", Log.TipoLog.Debug);
-                string caminho = AppDomain.CurrentDomain.BaseDirectory.ToString() + "DraraRo.exe";
+                string caminho = AppDomain.CurrentDomain.BaseDirectory + "DraraRo.exe";
                 if (File.Exists(caminho))
                 {
                     Config.Log.Add("Iniciando monitor", "Monitor", Log.TipoLog.Debug);

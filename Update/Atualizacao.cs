@@ -22,7 +22,7 @@ namespace Update
     
     public class Atualizacao
     {        
-        private static string DiretorioOriginal = AppDomain.CurrentDomain.BaseDirectory.ToString();
+        private static string DiretorioOriginal = AppDomain.CurrentDomain.BaseDirectory;
         private static string vAtual = "0";
         private static string vNova = "0";                
 
@@ -113,7 +113,7 @@ namespace Update
                     string updatefile = "Public/PastaFTP/DaldaLia/AtualizarSrv.exe";
                         session.GetFiles(updatefile, DiretorioOriginal + @"\AtualizarSrv.exe");                                        
                     string remotePath = "Public/PastaFTP/DaldaLia/";
-                    RemoteDirectoryInfo directory = session.ListDirectory(remotePath);
+                    session.ListDirectory(remotePath);
                     TransferOptions transferOptions = new TransferOptions();
                     transferOptions.TransferMode = TransferMode.Binary;
                     transferOptions.FilePermissions = null; // Discard permissions

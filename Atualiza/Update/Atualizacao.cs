@@ -10,7 +10,7 @@ namespace Update
 {
     public class Atualizacao
     {
-        private static string DiretorioOriginal = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+        private static string DiretorioOriginal = System.AppDomain.CurrentDomain.BaseDirectory;
         private static string vAtual = "0";
         private static string vNova = "0";
         public static string VersaoLocal
@@ -53,7 +53,7 @@ namespace Update
                 string server = "ftp.updates.example";
                 string file = "versao.ver";
                 string DestinationPath = "Public/PastaFTP/DaldaLia/" + file;//monta caminho
-                SessionOptions Seccionpara = new SessionOptions
+                SessionOptions sessionOptions = new SessionOptions
                 {
                     Protocol = WinSCP.Protocol.Ftp,
                     HostName = server,
@@ -63,7 +63,7 @@ namespace Update
                 };
                 using (Session session = new Session())
                 {
-                    session.Open(Seccionpara);
+                    session.Open(sessionOptions);
                     vNova = new StreamReader(session.GetFile(DestinationPath)).ReadToEnd();
                     if (string.IsNullOrEmpty(vNova))
                     {
@@ -93,7 +93,7 @@ namespace Update
             DiretorioOriginal = caminho;
             try
             {
-                SessionOptions Seccionpara = new SessionOptions
+                SessionOptions sessionOptions = new SessionOptions
                 {
                     Protocol = WinSCP.Protocol.Ftp,
                     HostName = server,
@@ -105,7 +105,7 @@ namespace Update
                 using (Session session = new Session())
                 {
                     // Connect
-                    session.Open(Seccionpara);
+                    session.Open(sessionOptions);
                     session.GetFiles("Public/PastaFTP/DaldaLia/AtualizarSrv.exe", DiretorioOriginal + "\\AtualizarSrv.exe");
 
                     // Enumerate files
