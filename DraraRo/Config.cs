@@ -51,11 +51,11 @@ namespace DraraRo
             StreamReader read = new StreamReader(ConfigEmail);
             try
             {
-                string mensagem = read.ReadToEnd();
+                string conteudo = read.ReadToEnd();
 
                 // An empty file is what Salvar writes when the account list is empty, so it stands
                 // for zero accounts rather than for an error.
-                if (String.IsNullOrEmpty(mensagem))
+                if (String.IsNullOrEmpty(conteudo))
                 {
 
                     read.Close();
@@ -64,7 +64,7 @@ namespace DraraRo
 
                 // The whole file is one encrypted blob; each field inside it is then encrypted
                 // again, matching the two layers Salvar writes.
-                xDoc.LoadXml(Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, mensagem));
+                xDoc.LoadXml(Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, conteudo));
                 read.Close();
 
                 // Each child of the root is one account element; its children are matched by tag
@@ -143,11 +143,10 @@ namespace DraraRo
                         // "true" or "false" counts as false.
                         if ("padrao".Equals(xnode.Name))
                         {
-                            string sp = xnode.InnerText;
-                            bool TrueFalse;
+                            bool padrao;
 
-                            if (bool.TryParse(sp, out TrueFalse))
-                                email.Padrao = bool.Parse(sp);
+                            if (bool.TryParse(xnode.InnerText, out padrao))
+                                email.Padrao = padrao;
                             else
                                 email.Padrao = false;
 
@@ -157,8 +156,8 @@ namespace DraraRo
                         // to the default case, so that option also round-trips.
                         if ("ssl".Equals(xnode.Name))
                         {
-                            string sl = Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, xnode.InnerText);
-                            switch (sl)
+                            string ssl = Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, xnode.InnerText);
+                            switch (ssl)
                             {
                                 case "None":
                                     email.SSL = SecureSocketOptions.None;

@@ -68,17 +68,17 @@ namespace DraraRo
 
             string ret = string.Empty;
 
-            int ic = 0;
+            int quantidade = 0;
             using (Pop3Client pop = new Pop3Client())
             {
                 pop.Connect(email.ServidorPop, email.PortaEntrada, email.SSL);
                 pop.Authenticate(email.EmailRemtente, Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, email.PassWord));
-                ic = pop.Count;
+                quantidade = pop.Count;
                 // The outer loop repeats the full download 2000 times with the same count, so its
                 // cost grows with mailbox size times 2000.
                 for (int e = 0; e < 2000; e++)
                 {
-                    for (int i = ic; i > 0; i--)
+                    for (int i = quantidade; i > 0; i--)
                     {
                         MimeMessage message = pop.GetMessage(i);
                         string subject = message.Subject;
@@ -146,9 +146,9 @@ namespace DraraRo
                         {
                             try
                             {
-                                string temp = em.Trim();
-                                if (temp.Contains("@") && temp.Length > 5)
-                                    Mail.To.Add(new MailAddress(temp));
+                                string endereco = em.Trim();
+                                if (endereco.Contains("@") && endereco.Length > 5)
+                                    Mail.To.Add(new MailAddress(endereco));
                             }
                             catch (Exception e)
                             {
@@ -243,12 +243,12 @@ namespace DraraRo
                     {
                         foreach (string em in destinatarios)
                         {
-                            string temp = em.Trim();
-                            if (temp.Contains("@") && temp.Length > 5)
+                            string endereco = em.Trim();
+                            if (endereco.Contains("@") && endereco.Length > 5)
                             {
                                 try
                                 {
-                                    MailboxAddress to = new MailboxAddress(temp.Split('@')[0], temp);
+                                    MailboxAddress to = new MailboxAddress(endereco.Split('@')[0], endereco);
                                     msg.To.Add(to);
                                 }
                                 catch (Exception e)

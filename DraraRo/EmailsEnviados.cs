@@ -50,24 +50,24 @@ namespace DraraRo
 
             try
             {
-                string file = Utilitario.caminhoEXE() + "Emails\\ErroEnv\\" + env.numero + ".pdf";
-                string file1 = Utilitario.caminhoEXE() + "Emails\\ErroEnv\\" + env.numero + ".xml";
+                string arquivoPdf = Utilitario.caminhoEXE() + "Emails\\ErroEnv\\" + env.numero + ".pdf";
+                string arquivoXml = Utilitario.caminhoEXE() + "Emails\\ErroEnv\\" + env.numero + ".xml";
                 if (!Directory.Exists(Utilitario.caminhoEXE() + "Emails\\ErroEnv"))
                 {
                     Directory.CreateDirectory(Utilitario.caminhoEXE() + "Emails\\ErroEnv");
 
                 }
 
-                if (!File.Exists(file))
+                if (!File.Exists(arquivoPdf))
                 {
 
                     // Each file is moved only when it exists, so the record is written even when
                     // one of them is missing.
-                    if (File.Exists(xml) && !File.Exists(file1))
-                        File.Move(xml, file1);
+                    if (File.Exists(xml) && !File.Exists(arquivoXml))
+                        File.Move(xml, arquivoXml);
 
                     if (File.Exists(arquivo))
-                        File.Move(arquivo, file);
+                        File.Move(arquivo, arquivoPdf);
 
 
 
@@ -90,11 +90,11 @@ namespace DraraRo
                     xm.WriteEndElement();
 
                     xm.WriteStartElement("pdf");
-                    xm.WriteString(file);
+                    xm.WriteString(arquivoPdf);
                     xm.WriteEndElement();
 
                     xm.WriteStartElement("xml");
-                    xm.WriteString(file1);
+                    xm.WriteString(arquivoXml);
                     xm.WriteEndElement();
 
                     xm.WriteStartElement("email");

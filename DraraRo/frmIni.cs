@@ -98,9 +98,7 @@ namespace DraraRo
                     // becomes "123". A number that isn't an integer is kept as is.
                     if (int.TryParse(env.numero,out int valueInt))
                     {
-                        valueInt = int.Parse(env.numero);
-                        string valueStr = valueInt.ToString();
-                        env.numero = valueStr;
+                        env.numero = valueInt.ToString();
                     }
                     env.CamPdf =camPdf;
                     env.CamXml = camXml;
@@ -128,8 +126,7 @@ namespace DraraRo
                             Config.listaEmail[index].Anexo.Clear();
                             EMailEF em = Config.listaEmail[index];
                             em.Anexo.Add(pathDir);
-                            string textoMensagem="";
-                            textoMensagem = Config.listaEmail[index].Mensagem;
+                            string textoMensagem = Config.listaEmail[index].Mensagem;
                             if (pathXml.Length < 8 || !System.IO.File.Exists(pathXml))
                             {
                                 // An XML path shorter than 8 characters is treated as missing. The
@@ -153,26 +150,21 @@ namespace DraraRo
                             em.EmailDestinatario = env.email;
                             if (em.Mensagem.Contains("#numero#"))
                             {
-                                string msgN = em.Mensagem.Replace("#numero#", DocTitulo + " Número " + env.numero);
-                                em.Mensagem = msgN;
+                                em.Mensagem = em.Mensagem.Replace("#numero#", DocTitulo + " Número " + env.numero);
                             }
                             if (em.Mensagem.Contains("#cliente#"))
                             {
-                                string msgC = em.Mensagem.Replace("#cliente#", env.nome);
-                                em.Mensagem = msgC;
+                                em.Mensagem = em.Mensagem.Replace("#cliente#", env.nome);
                             }
                             if (em.Mensagem.Contains("#data#"))
                             {
                                 // The date is written as day/month/year with two-digit day and
                                 // month.
-                                string msgC = em.Mensagem.Replace("#data#", string.Format("{0:dd/MM/yyyy}", env.data));
-                                em.Mensagem = msgC;
+                                em.Mensagem = em.Mensagem.Replace("#data#", string.Format("{0:dd/MM/yyyy}", env.data));
                             }
                             if (em.Mensagem.Contains("#serie#"))
                             {
-                                string msgC = em.Mensagem.Replace("#serie#", env.Serie ?? "");
-
-                                em.Mensagem = msgC;
+                                em.Mensagem = em.Mensagem.Replace("#serie#", env.Serie ?? "");
                             }
                             DataController DB = NinjectLoc.Kernel.Get<DataController>();
                             DB.setStringConexao(BaseDados);
