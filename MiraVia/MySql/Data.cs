@@ -25,7 +25,7 @@ namespace MiraVia.MySql
             return (t.GetProperties());
         }
 
-        void CopiaRecuros()
+        void CopiaRecursos()
         {
             string caminhoDll = Util.Utilitario.caminhoEXE() + @"MySql.Data.dll";
             if (!File.Exists(caminhoDll))
@@ -46,7 +46,7 @@ namespace MiraVia.MySql
         {
             try
             {
-                CopiaRecuros();
+                CopiaRecursos();
                 Conexao_ = new Conexao(stringConexao);
                 Conn = Conexao_.AbreConexao(null);
                 if (pTransaction && Conn.State == System.Data.ConnectionState.Open)
@@ -61,7 +61,7 @@ namespace MiraVia.MySql
 
         public Data(string stringConexao)
         {
-            CopiaRecuros();
+            CopiaRecursos();
             Conexao_ = new Conexao(stringConexao);
             Conn = Conexao_.AbreConexao(null);
         }
@@ -101,8 +101,8 @@ namespace MiraVia.MySql
                 T obj = new T();
                 foreach (PropertyInfo po in obj.GetType().GetProperties())
                 {
-                    var aribuits = System.Attribute.GetCustomAttributes(po);
-                    ICollection<object> co = aribuits as ICollection<object>;
+                    var atributos = System.Attribute.GetCustomAttributes(po);
+                    ICollection<object> co = atributos as ICollection<object>;
                     if (co != null && co.Count > 0)
                         if (!Object.Equals(reader[po.Name], DBNull.Value))
                         {
@@ -135,8 +135,8 @@ namespace MiraVia.MySql
                     T obj = new T();
                     foreach (PropertyInfo po in obj.GetType().GetProperties())
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(po);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(po);
+                        ICollection<object> co = atributos as ICollection<object>;
                         if (co != null && co.Count > 0)
                             if (!Object.Equals(reader[po.Name], DBNull.Value))
                             {
@@ -171,8 +171,8 @@ namespace MiraVia.MySql
                 T obj = new T();
                 foreach (PropertyInfo po in obj.GetType().GetProperties())
                 {
-                    var aribuits = System.Attribute.GetCustomAttributes(po);
-                    ICollection<object> co = aribuits as ICollection<object>;
+                    var atributos = System.Attribute.GetCustomAttributes(po);
+                    ICollection<object> co = atributos as ICollection<object>;
                     if (co != null && co.Count > 0)
                         if (!Object.Equals(reader[po.Name], DBNull.Value))
                         {
@@ -204,8 +204,8 @@ namespace MiraVia.MySql
                 {
                     for (int i = 0; i < props.Length; i++)
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(props[i]);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(props[i]);
+                        ICollection<object> co = atributos as ICollection<object>;
                         if (co != null && co.Count > 0)
                         {      
                             query += props[i].Name + ", ";
@@ -246,8 +246,8 @@ namespace MiraVia.MySql
                 {   
                     for (int i = 0; i < props.Length; i++)
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(props[i]);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(props[i]);
+                        ICollection<object> co = atributos as ICollection<object>;
                         if (co != null && co.Count > 0)
                         {
                             query += props[i].Name + "=@" + props[i].Name.ToUpper() + ", ";
@@ -286,8 +286,8 @@ namespace MiraVia.MySql
                 {
                     for (int i = 0; i < props.Length; i++)
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(props[i]);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(props[i]);
+                        ICollection<object> co = atributos as ICollection<object>;
                         if (co != null && co.Count > 0)
                         {
                             IEnumerable<Attribute> att = System.Attribute.GetCustomAttributes(props[i]);
@@ -351,8 +351,8 @@ namespace MiraVia.MySql
                     obj = new T();
                     foreach (PropertyInfo po in obj.GetType().GetProperties())
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(po);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(po);
+                        ICollection<object> co = atributos as ICollection<object>;
                         if (co != null && co.Count > 0)
                             if (!Object.Equals(reader[po.Name], DBNull.Value))
                             {
@@ -457,7 +457,6 @@ namespace MiraVia.MySql
 
         public bool CriarTabela<T>()
         {         
-            string createT = @"CREATE TABLE IF NOT EXISTS ";
             Conn = new Conexao(StringConexao).AbreConexao(Conn);       
             if (Conn == null)
             {
@@ -465,7 +464,7 @@ namespace MiraVia.MySql
             }
             string trigger = "";
             string fk = "";
-            string cr = createT + typeof(T).Name + "(\n";
+            string script = @"CREATE TABLE IF NOT EXISTS " + typeof(T).Name + "(\n";
             List<string> campos = new List<string>();
             PropertyInfo[] props = Propriedades(typeof(T));
             if (props.Length > 0)
@@ -507,16 +506,16 @@ namespace MiraVia.MySql
                 {
                     for (int i = 0; i < campos.Count; i++)
                     {
-                        cr = campos.Count - 1 != i ? cr + campos[i] + ", \n" : cr + campos[i];
+                        script = campos.Count - 1 != i ? script + campos[i] + ", \n" : script + campos[i];
                     }
                 }
 
                 if (fk.Trim().Length>20)
-                    cr = cr + ", \n" + fk;
-                cr = cr + "\n)engine InnoDB;\n";                
+                    script = script + ", \n" + fk;
+                script = script + "\n)engine InnoDB;\n";                
             }
            
-            bool result =  ExecutExcript(cr);
+            bool result =  ExecutExcript(script);
             if (!result) return false;
             if (result && trigger != "")
                ExecutExcript(trigger);
@@ -589,8 +588,8 @@ namespace MiraVia.MySql
                 {
                     for (int i = 0; i < props.Length; i++)
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(props[i]);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(props[i]);
+                        ICollection<object> co = atributos as ICollection<object>;
                         if (co != null && co.Count > 0)
                         {     
                             query += props[i].Name + ", ";
@@ -635,8 +634,8 @@ namespace MiraVia.MySql
                 {
                     for (int i = 0; i < props.Length; i++)
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(props[i]);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(props[i]);
+                        ICollection<object> co = atributos as ICollection<object>;
 
                         if (co != null && co.Count > 0)
                         {
@@ -708,8 +707,8 @@ namespace MiraVia.MySql
                 {         
                     for (int i = 0; i < props.Length; i++)
                     {
-                        var aribuits = System.Attribute.GetCustomAttributes(props[i]);
-                        ICollection<object> co = aribuits as ICollection<object>;
+                        var atributos = System.Attribute.GetCustomAttributes(props[i]);
+                        ICollection<object> co = atributos as ICollection<object>;
                         if (co != null && co.Count > 0)
                         {
                             query += props[i].Name + "=@" + props[i].Name.ToUpper() + ", ";
@@ -754,8 +753,8 @@ namespace MiraVia.MySql
                 obj = new T();
                 foreach (PropertyInfo po in obj.GetType().GetProperties())
                 {
-                    var aribuits = System.Attribute.GetCustomAttributes(po);
-                    ICollection<object> co = aribuits as ICollection<object>;
+                    var atributos = System.Attribute.GetCustomAttributes(po);
+                    ICollection<object> co = atributos as ICollection<object>;
                     if (co != null && co.Count > 0)
                         if (!Object.Equals(reader[po.Name], DBNull.Value))
                         {

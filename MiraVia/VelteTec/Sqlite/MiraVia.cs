@@ -28,7 +28,7 @@ namespace VelteTec.Sqlite
             return t.GetProperties();
         }
 
-        private void CopiaRecuros()
+        private void CopiaRecursos()
         {
             string origem = Utilitario.caminhoEXE() + "x64\\SQLite.Interop.dll";
 
@@ -56,7 +56,7 @@ namespace VelteTec.Sqlite
         {
             try
             {
-                CopiaRecuros();
+                CopiaRecursos();
                 BaseDados = pBaseDados;
                 Conexao_ = new Conexao(pBaseDados);
                 Conn = Conexao_.AbreConexao(null);
@@ -72,7 +72,7 @@ namespace VelteTec.Sqlite
 
         public MiraVia(string pBaseDados)
         {
-            CopiaRecuros();
+            CopiaRecursos();
             BaseDados = pBaseDados;
             Conexao_ = new Conexao(pBaseDados);
             Conn = Conexao_.AbreConexao(null);
@@ -400,7 +400,7 @@ namespace VelteTec.Sqlite
             }
 
             string colunas = $@"update {typeof(T).Name} set ";
-            string codition = "";
+            string condicao = "";
             object valorChave = null;
 
             try
@@ -412,12 +412,12 @@ namespace VelteTec.Sqlite
                 {
                     for (int i = 0; i < props.Length; i++)
                     {
-                        IEnumerable<Attribute> aa = props[i].GetCustomAttributes();
+                        IEnumerable<Attribute> atributos = props[i].GetCustomAttributes();
 
                         ICollection<object> list = props[i].GetCustomAttributes() as ICollection<object>;
                         if (list != null && list.Count > 0)
                         {
-                            foreach (Attribute v in aa)
+                            foreach (Attribute v in atributos)
                             {
                                 if (((Tipo)v).Chave != Chave.PK && ((Tipo)v).Chave != Chave.Fk)
                                 {
@@ -427,23 +427,23 @@ namespace VelteTec.Sqlite
                             }
                         }
 
-                        foreach (Attribute v in aa)
+                        foreach (Attribute v in atributos)
                         {
                             if (((Tipo)v).Chave == Chave.PK)
                             {
-                                codition = $" where {props[i].Name} = ?";
+                                condicao = $" where {props[i].Name} = ?";
                                 valorChave = props[i].GetValue(toInsert, null);
                             }
                         }
                     }
                 }
 
-                if (codition.Length < 5)
+                if (condicao.Length < 5)
                     return -1;
 
                 comando.Parameters.AddWithValue("CHAVE_WHERE", valorChave);
 
-                string sql = colunas.Substring(0, colunas.Length - 2) + codition;
+                string sql = colunas.Substring(0, colunas.Length - 2) + condicao;
                 comando.CommandText = sql;
 
                 return comando.ExecuteNonQuery();
@@ -582,8 +582,6 @@ namespace VelteTec.Sqlite
 
         public bool CriarTabela<T>()
         {
-            string crete = @"CREATE TABLE IF NOT EXISTS [";
-
             Conn = new Conexao(BaseDados).AbreConexao(Conn);
 
             if (Conn == null)
@@ -593,15 +591,15 @@ namespace VelteTec.Sqlite
 
             string trigger;
             string ForeKey;
-            bool b;
+            bool autoIncrementoRegistrado;
             string campos;
-            string Script = crete + typeof(T).Name + "](\n";
-            List<string> cpos = new List<string>();
+            string Script = @"CREATE TABLE IF NOT EXISTS [" + typeof(T).Name + "](\n";
+            List<string> colunas = new List<string>();
 
             trigger = "";
             ForeKey = "";
 
-            b = false;
+            autoIncrementoRegistrado = false;
             campos = "";
 
             PropertyInfo[] props = Propriedades(typeof(T));
@@ -610,9 +608,9 @@ namespace VelteTec.Sqlite
             {
                 for (int i = 0; i < props.Length; i++)
                 {
-                    IEnumerable<Attribute> aa = props[i].GetCustomAttributes();
+                    IEnumerable<Attribute> atributos = props[i].GetCustomAttributes();
 
-                    foreach (Attribute v in aa)
+                    foreach (Attribute v in atributos)
                     {
                         if (((Tipo)v).Auto == AutoIncremente.sim && ((Tipo)v).Campo == TipoCampo.Integer)
                         {
@@ -623,7 +621,7 @@ namespace VelteTec.Sqlite
                         if (((Tipo)v).Chave == Chave.PK)
                         {
                             campos += campos.Length < 1 ? props[i].Name.ToUpper() : "," + props[i].Name;
-                            cpos.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ")") + " NOT NULL");
+                            colunas.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ")") + " NOT NULL");
                         }
 
                         if (((Tipo)v).Chave == Chave.Fk)
@@ -640,30 +638,30 @@ namespace VelteTec.Sqlite
                             }
 
                             ForeKey += (ForeKey.Trim().Length > 20 ? ",\n" : "") + "FOREIGN KEY ([" + props[i].Name.ToUpper() + "]) REFERENCES [" + ((Tipo)v).TableReference + "] ([" + ((Tipo)v).CampoReferencia.ToUpper() + "]) ON DELETE RESTRICT ON UPDATE CASCADE";
-                            cpos.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ") NOT NULL"));
+                            colunas.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ") NOT NULL"));
                         }
 
                         if (((Tipo)v).Chave == Chave.Unique)
                         {
-                            cpos.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ") NOT NULL UNIQUE"));
+                            colunas.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ") NOT NULL UNIQUE"));
                         }
 
                         if (((Tipo)v).Chave == Chave.None)
                         {
-                            cpos.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ")"));
+                            colunas.Add("[" + props[i].Name.ToUpper() + "] " + ((Tipo)v).Campo.ToString().ToLower() + (((Tipo)v).Campo == TipoCampo.Date ? "" : "(" + ((Tipo)v).Tamanho.ToString(CultureInfo.InvariantCulture).Replace('.', ',') + ")"));
                         }
                     }
                 }
 
-                if (cpos.Count > 0)
+                if (colunas.Count > 0)
                 {
-                    for (int k = 0; k < cpos.Count; k++)
+                    for (int k = 0; k < colunas.Count; k++)
                     {
-                        Script += cpos.Count - 1 != k ? cpos[k] + ", \n" : cpos[k];
+                        Script += colunas.Count - 1 != k ? colunas[k] + ", \n" : colunas[k];
                     }
                 }
 
-                b = InsertTrigger(typeof(T).Name);
+                autoIncrementoRegistrado = InsertTrigger(typeof(T).Name);
 
                 if (campos.Length > 1)
                 {
@@ -678,17 +676,12 @@ namespace VelteTec.Sqlite
                 Script += "\n);\n";
             }
 
-            if (b)
+            if (autoIncrementoRegistrado)
             {
-                bool escriptTable = ExecutExcript(Script);
-
-                if (escriptTable)
+                if (ExecutExcript(Script))
                 {
-                    if (escriptTable)
-                    {
-                        ExecutExcript(trigger);
-                    }
-                    return escriptTable;
+                    ExecutExcript(trigger);
+                    return true;
                 }
                 return false;
             }
@@ -699,17 +692,12 @@ namespace VelteTec.Sqlite
         {
             try
             {
-                const string verityTable = "select count(*) from " + "auto_increment";
-
-                if (!ExecutExcript(verityTable))
+                if (!ExecutExcript("select count(*) from auto_increment"))
                 {
-                    const string v2 = "CREATE TABLE IF NOT EXISTS auto_increment (value INT, table_name TEXT);";
-                    ExecutExcript(v2);
+                    ExecutExcript("CREATE TABLE IF NOT EXISTS auto_increment (value INT, table_name TEXT);");
                 }
 
-                string vAlue = $"insert into auto_increment(value, table_name) values (0,'{tabela}');";
-
-                ExecutExcript(vAlue);
+                ExecutExcript($"insert into auto_increment(value, table_name) values (0,'{tabela}');");
 
                 return true;
             }
@@ -824,7 +812,7 @@ namespace VelteTec.Sqlite
             }
 
             string colunas = $@"update {typeof(T).Name} set ";
-            string codition = "";
+            string condicao = "";
             object valorChave = null;
 
             try
@@ -837,12 +825,12 @@ namespace VelteTec.Sqlite
                 {
                     for (int i = 0; i < props.Length; i++)
                     {
-                        IEnumerable<Attribute> aa = props[i].GetCustomAttributes();
+                        IEnumerable<Attribute> atributos = props[i].GetCustomAttributes();
 
                         ICollection<object> list = props[i].GetCustomAttributes() as ICollection<object>;
                         if (list != null && list.Count > 0)
                         {
-                            foreach (Attribute v in aa)
+                            foreach (Attribute v in atributos)
                             {
                                 if (((Tipo)v).Chave != Chave.PK && ((Tipo)v).Chave != Chave.Fk)
                                 {
@@ -852,23 +840,23 @@ namespace VelteTec.Sqlite
                             }
                         }
 
-                        foreach (Attribute v in aa)
+                        foreach (Attribute v in atributos)
                         {
                             if (((Tipo)v).Chave == Chave.PK)
                             {
-                                codition = $" where {props[i].Name} = ?";
+                                condicao = $" where {props[i].Name} = ?";
                                 valorChave = props[i].GetValue(toInsert, null);
                             }
                         }
                     }
                 }
 
-                if (codition.Length < 5)
+                if (condicao.Length < 5)
                     return -1;
 
                 comando.Parameters.AddWithValue("CHAVE_WHERE", valorChave);
 
-                string sql = colunas.Substring(0, colunas.Length - 2) + codition;
+                string sql = colunas.Substring(0, colunas.Length - 2) + condicao;
                 comando.CommandText = sql;
 
                 return comando.ExecuteNonQuery();
