@@ -78,7 +78,7 @@ namespace DaldaLia
                 tipoEvento = "CCE_";
             }
 
-            string documendoDest = "";
+            string documentoDest = "";
 
             if (destinatario != null)
             {
@@ -86,12 +86,12 @@ namespace DaldaLia
                 // CPF when both qualify, and the "CNPJ/CPF" label stays when neither does.
                 if (destinatario.CNPJ != null && destinatario.CNPJ.Length >= 8)
                 {
-                    documendoDest = destinatario.CNPJ;
+                    documentoDest = destinatario.CNPJ;
                     documento = "CNPJ";
                 }
                 else if (destinatario.CPF != null && destinatario.CPF.Length >= 8)
                 {
-                    documendoDest = destinatario.CPF;
+                    documentoDest = destinatario.CPF;
                     documento = "CPF";
                 }
             }
@@ -114,7 +114,7 @@ namespace DaldaLia
 
             arrel.DefinirParametros("IEDest", destinatario != null ? destinatario.IE : "");
             arrel.DefinirParametros("xNomeDest", destinatario != null ? destinatario.xNome : "");
-            arrel.DefinirParametros("DocDest", documendoDest);
+            arrel.DefinirParametros("DocDest", documentoDest);
             arrel.DefinirParametros("TipoDocDest", documento);
             arrel.DefinirParametros("xBairroDest", destinatario != null ? destinatario.enderDest.xBairro : "");
             arrel.DefinirParametros("xMunDest", destinatario != null ? destinatario.enderDest.xMun : "");
@@ -188,15 +188,14 @@ namespace DaldaLia
                     // configured printer by name with no dialog.
                     if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Padrao)
                     {
-                        var FPrinterSettings = new System.Drawing.Printing.PrinterSettings();
                         arrel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
-                        arrel.PrintSettings.PrinterName = FPrinterSettings.PrinterName;
+                        arrel.PrintSettings.PrinterName = new System.Drawing.Printing.PrinterSettings().PrinterName;
                     }
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Selecionar)
                     {
                         frmImpressao printer = new frmImpressao();
                         confirmado = printer.ShowDialog() == DialogResult.OK;
-                        arrel.PrintSettings.Copies = (int)printer.FPrinterSettings.Copies;
+                        arrel.PrintSettings.Copies = printer.FPrinterSettings.Copies;
                         arrel.PrintSettings.Collate = printer.FPrinterSettings.Collate;
                         arrel.PrintSettings.PrintToFile = printer.FPrinterSettings.PrintToFile;
                         arrel.PrintSettings.PrinterName = printer.FPrinterSettings.PrinterName;
@@ -206,8 +205,6 @@ namespace DaldaLia
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Especifica)
                     {
                         arrel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
-                        var FPrinterSettings = new System.Drawing.Printing.PrinterSettings();
-                        FPrinterSettings.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNfe.impressora;
                         arrel.PrintSettings.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNfe.impressora;
                         arrel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
                         arrel.PrintSettings.Collate = true;
@@ -452,16 +449,15 @@ namespace DaldaLia
                     bool confirmado = true;
                     if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Padrao)
                     {
-                        var FPrinterSettings = new System.Drawing.Printing.PrinterSettings();
                         arrel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
-                        arrel.PrintSettings.PrinterName = FPrinterSettings.PrinterName;
+                        arrel.PrintSettings.PrinterName = new System.Drawing.Printing.PrinterSettings().PrinterName;
                         arrel.PrintSettings.ShowDialog = false;
                     }
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Selecionar)
                     {
                         frmImpressao printer = new frmImpressao();
                         confirmado = printer.ShowDialog() == DialogResult.OK;
-                        arrel.PrintSettings.Copies = (int)printer.FPrinterSettings.Copies;
+                        arrel.PrintSettings.Copies = printer.FPrinterSettings.Copies;
                         arrel.PrintSettings.Collate = printer.FPrinterSettings.Collate;
                         arrel.PrintSettings.PrintToFile = printer.FPrinterSettings.PrintToFile;
                         arrel.PrintSettings.PrinterName = printer.FPrinterSettings.PrinterName;
@@ -471,8 +467,6 @@ namespace DaldaLia
                     else if (Config.Instancia.EmpresaSelecionada.ConfNfe.confImp == Impressora.Especifica)
                     {
                         arrel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
-                        var FPrinterSettings = new System.Drawing.Printing.PrinterSettings();
-                        FPrinterSettings.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNfe.impressora;
                         arrel.PrintSettings.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNfe.impressora;
                         arrel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
                         arrel.PrintSettings.Collate = true;

@@ -65,7 +65,7 @@ namespace DaldaLia
                                                             NFCe.emit.enderEmit.nro + "\n" + NFCe.emit.enderEmit.xBairro + ", " + NFCe.emit.enderEmit.xMun + ", " + NFCe.emit.enderEmit.UF + "\nCEP: " + NFCe.emit.enderEmit.CEP);
 
                 Rel.RegistrarDados(NFCe.prod, "produtos");
-                Rel.DefinirParametros("Dados", teste(NFCe.prod));
+                Rel.DefinirParametros("Dados", textoProdutos(NFCe.prod));
                 Rel.DefinirParametros("qtdProd", NFCe.prod.Count);
 
                 Rel.DefinirParametros("qrCod", NFCe.qrCode.qrCode_);
@@ -138,9 +138,9 @@ namespace DaldaLia
                 string arqDanfe = "";
                 arqXML = "";
 
-                // salvarNome 0 names the XML by the access key, taking infNFe.ID from index 3 on;
+                // salvarNome Chave_Acesso names the XML by the access key, taking infNFe.ID from index 3 on;
                 // otherwise by nNF padded to 9 digits, a dash and the series.
-                if ((int)Config.Instancia.EmpresaSelecionada.ConfNFCe.salvarNome == 0)
+                if (Config.Instancia.EmpresaSelecionada.ConfNFCe.salvarNome == Enums.NomeArquivo.Chave_Acesso)
                     arqXML = Arquivo.copyXML(Config.Instancia.EmpresaSelecionada.ConfNFCe.camXML,
                                                     Config.Instancia.EmpresaSelecionada.ConfNFCe.salvarCaminho,
                                                     NFCe.infNFe.ID.Substring(3, NFCe.infNFe.ID.Length - 3), NFCe.ide.dhEmi);
@@ -149,7 +149,7 @@ namespace DaldaLia
                                                 Config.Instancia.EmpresaSelecionada.ConfNFCe.salvarCaminho,
                                                 NFCe.ide.nNF.ToString().PadLeft(9, '0') + "-" + NFCe.ide.serie.ToString(), NFCe.ide.dhEmi);
 
-                if ((int)Config.Instancia.EmpresaSelecionada.ConfNFCe.salvarNome == 0)
+                if (Config.Instancia.EmpresaSelecionada.ConfNFCe.salvarNome == Enums.NomeArquivo.Chave_Acesso)
                     arqDanfe = NFCe.ide.chave + "-danfe";
                 else
                     arqDanfe = Utilitario.removeCaracter(NFCe.ide.nNF.ToString()).PadLeft(9, '0') + "-" + NFCe.ide.serie.ToString() + "-danfe";
@@ -173,12 +173,11 @@ namespace DaldaLia
                     {
                         bool confirmado = true;
                         //se não tiver nenhum impressora selecionada selecicona a primeira disponivel
-                        if ((int)Config.Instancia.EmpresaSelecionada.ConfNFCe.confImp == 0)
+                        if (Config.Instancia.EmpresaSelecionada.ConfNFCe.confImp == Enums.Impressora.Padrao)
                         {
                             Rel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNFCe.numCopias; //numero de copia pega da config
                                                                                                              //seta a 1 impressora disponivel
-                            PrinterSettings pr1 = new PrinterSettings();
-                            Rel.PrintSettings.PrinterName = pr1.PrinterName;
+                            Rel.PrintSettings.PrinterName = new PrinterSettings().PrinterName;
                         }
                         else if (Config.Instancia.EmpresaSelecionada.ConfNFCe.confImp == Enums.Impressora.Selecionar)
                         {
@@ -195,8 +194,6 @@ namespace DaldaLia
                         else if (Config.Instancia.EmpresaSelecionada.ConfNFCe.confImp == Enums.Impressora.Especifica)
                         {
                             Rel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNFCe.numCopias; //numero de copia pega da config
-                            PrinterSettings pr1 = new PrinterSettings();
-                            pr1.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNFCe.impressora;
                             Rel.PrintSettings.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNFCe.impressora;
                             Rel.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNFCe.numCopias;
                             Rel.PrintSettings.Collate = true;
@@ -271,8 +268,7 @@ namespace DaldaLia
             Font font = new Font("Arial", 7);
             for (int i = 0; i < lista.Count; i++)
             {
-                string levelText = lista[i].xProd;
-                Size textSize = TextRenderer.MeasureText(levelText, font);
+                Size textSize = TextRenderer.MeasureText(lista[i].xProd, font);
                 if (textSize.Width < 235) qtd += 1;
                 else if (textSize.Width < 471) qtd += 2;
                 else if (textSize.Width < 706) qtd += 3;
@@ -287,7 +283,7 @@ namespace DaldaLia
         /// Builds the product text block: code and name wrapped at 330 px, then a line with
         /// quantity, unit, unit price, total and tax, each line starting with ".".
         /// </summary>
-        private string teste(List<ProdutoServico> lista)
+        private string textoProdutos(List<ProdutoServico> lista)
         {
             Font font = new Font("Arial", 7);
             var dados = "";

@@ -22,37 +22,37 @@ namespace DaldaLia
             // Only the first infInut element is read here; the second one, read in
             // montaInutilizacao, holds the response data. When the document has no infInut
             // element, every property keeps its initializer value or stays null.
-            XmlNode infev = doc.GetElementsByTagName("infInut")[0];
-            if (infev != null)
+            XmlNode infInut = doc.GetElementsByTagName("infInut")[0];
+            if (infInut != null)
             {
                 // The attribute name is compared after upper-casing, so "Id", "ID" and "id" are
                 // all accepted.
-                for (int i = 0; i < infev.Attributes.Count; i++)
+                for (int i = 0; i < infInut.Attributes.Count; i++)
                 {
-                    if (infev.Attributes[i].Name.ToUpper() == "ID")
+                    if (infInut.Attributes[i].Name.ToUpper() == "ID")
                     {
-                        string nid = infev.Attributes[i].InnerText;
+                        string id = infInut.Attributes[i].InnerText;
                         // The number is taken only from IDs longer than 50 characters, where
                         // positions 33 to 41 hold nine characters. Shorter IDs leave numNFe to
                         // whatever montaInutilizacao reads later, and montaInutilizacao never sets
                         // it.
-                        if (nid.Length > 50)
+                        if (id.Length > 50)
                         {
-                            this.numNFe = nid.Substring(33, 9);
+                            this.numNFe = id.Substring(33, 9);
                         }
                         // An ID of 42 characters or fewer never sets chNFe here. A chNFe child
                         // element read in montaInutilizacao overwrites the value set here.
-                        if (nid.Length > 42)
+                        if (id.Length > 42)
                         {
                             // A leading "Id" prefix, in any letter case, is stripped. For example,
                             // a 45-character ID starting with "ID" yields a 43-character chNFe.
-                            if (nid.Substring(0, 2).ToLower().Equals("id"))
+                            if (id.Substring(0, 2).ToLower().Equals("id"))
                             {
-                                this.chNFe = nid.Substring(2, nid.Length - 2);
+                                this.chNFe = id.Substring(2, id.Length - 2);
                             }
                             else
                             {
-                                this.chNFe = nid;
+                                this.chNFe = id;
                             }
                         }
                     }
@@ -337,8 +337,8 @@ namespace DaldaLia
                 // Any exception in this method, including a missing second infInut or a date that
                 // cannot be parsed, is logged as ERROR02 and swallowed. The object then stays
                 // partially filled with whatever was read before the failure.
-                XmlNode infeve = doc.GetElementsByTagName("infInut")[0];
-                foreach (XmlNode nodeEnv in infeve.ChildNodes)
+                XmlNode infInut = doc.GetElementsByTagName("infInut")[0];
+                foreach (XmlNode nodeEnv in infInut.ChildNodes)
                 {
                     // The element names are matched case-sensitively and exactly. An unknown child
                     // falls to the final else branch, which looks for a nested nProt element.
@@ -609,16 +609,16 @@ namespace DaldaLia
                     xmlw.WriteEndElement();
                     xmlw.Flush();
                     mstm.Position = 0;
-                    StreamReader residReader = new StreamReader(mstm);
-                    string residString = residReader.ReadToEnd();
+                    StreamReader leitor = new StreamReader(mstm);
+                    string conteudo = leitor.ReadToEnd();
                     // The .proc file is written only after the PDF and XML copies, so the monitor
                     // never sees a control file whose attachments are still missing.
-                    StreamWriter outputReport = new System.IO.StreamWriter(Utilitario.caminhoEXE() + "Emails\\Enviar\\" + pNome + ".proc");
-                    outputReport.Write(residString);
-                    outputReport.Flush();
-                    outputReport.Close();
+                    StreamWriter arquivoProc = new System.IO.StreamWriter(Utilitario.caminhoEXE() + "Emails\\Enviar\\" + pNome + ".proc");
+                    arquivoProc.Write(conteudo);
+                    arquivoProc.Flush();
+                    arquivoProc.Close();
                     xmlw.Close();
-                    residReader.Close();
+                    leitor.Close();
                     Config.Log.Add("Anexo dos documentos gerado com sucesso.", "EMAIL", Log.TipoLog.Processo);
                     // The monitor is started after every successful queueing.
                     IniciaMonitor();

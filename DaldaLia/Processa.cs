@@ -15,9 +15,9 @@ namespace DaldaLia
         /// </summary>
         protected DateTime readDate(Object element, TpResources tag)
         {
-            string D = readValue(element, tag).Trim();
-            if (D == "") return DateTime.MinValue;
-            return Convert.ToDateTime(D);
+            string valor = readValue(element, tag).Trim();
+            if (valor == "") return DateTime.MinValue;
+            return Convert.ToDateTime(valor);
         }
         protected double readDouble(Object element, TpResources tag)
         {

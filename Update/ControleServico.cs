@@ -8,7 +8,7 @@ namespace Update
     public static class ControleServico
     {
         private static ServiceController servico;
-        private static string ServicoExe1 = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"PriteTo\AtualizaDaldaLia\AtualizaSrv.exe");        
+        private static string ServicoExe = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"PriteTo\AtualizaDaldaLia\AtualizaSrv.exe");        
         public static bool Desinstalar()
         {
             if (!ControleServico.Instalado()) return true;
@@ -26,7 +26,7 @@ namespace Update
             if (ControleServico.Instalado()) return true;
 
             InstaladorServico i = new InstaladorServico();
-            return i.InstallService(ServicoExe1, "AtualizaSrv", "Atualizador DaldaLia") && ControleServico.Instalado();
+            return i.InstallService(ServicoExe, "AtualizaSrv", "Atualizador DaldaLia") && ControleServico.Instalado();
         }
         public static bool Rodando()
         {

@@ -237,11 +237,10 @@ namespace DaldaLia.Configs
                             eMailEF.Mensagem = Util.Utilitario.geraDescriptografia(EMailEF.chaveMDEmail, item.InnerText);
                         else if ("padrao".Equals(item.Name))
                         {
-                            string teste = item.InnerText;
                             // Only "true" or "false" are accepted, ignoring case; anything else
                             // counts as false.
-                            if (bool.TryParse(teste, out bool z))
-                                eMailEF.Padrao = bool.Parse(teste);
+                            if (bool.TryParse(item.InnerText, out bool padrao))
+                                eMailEF.Padrao = padrao;
                             else
                                 eMailEF.Padrao = false;
                         }

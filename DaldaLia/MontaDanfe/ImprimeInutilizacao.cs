@@ -127,9 +127,6 @@ namespace DaldaLia.MontaDanfe
                         {
                             relatorio.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
 
-                            PrinterSettings Teste = new PrinterSettings();
-                            Teste.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNfe.impressora;
-
                             relatorio.PrintSettings.PrinterName = Config.Instancia.EmpresaSelecionada.ConfNfe.impressora;
                             relatorio.PrintSettings.Copies = Config.Instancia.EmpresaSelecionada.ConfNfe.numCopias;
                             relatorio.PrintSettings.Collate = true;

@@ -11,17 +11,17 @@ namespace DaldaLia.Servicos
     public class Binarios
     {
         private static string pathConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia", "AtualizaSrv.conf");
-        private static string ServicoExe1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia");
+        private static string ServicoExe = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia");
 
         /// <summary>
         /// The result reflects only AtualizaSrv.exe; a failed winscp.exe copy is not reported.
         /// </summary>
         public static bool InstalarArquivo()
         {           
-            bool serv1 = binario("AtualizaSrv.exe");
+            bool copiado = binario("AtualizaSrv.exe");
             binario("winscp.exe");
             config();
-            return serv1; 
+            return copiado;
         }
 
         private static void config()

@@ -13,7 +13,7 @@ namespace DaldaLia.Servicos
     public static class ControleServico
     {
         private static ServiceController servico = null;
-        private static string ServicoExe1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia", "AtualizaSrv.exe");
+        private static string ServicoExe = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia", "AtualizaSrv.exe");
 
         public static bool Instalar()
         {
@@ -35,7 +35,7 @@ namespace DaldaLia.Servicos
             var instalador = new InstaladorServico();
             // Instalado is checked again after install so the cached controller points at the new
             // service.
-            return instalador.InstallService(@ServicoExe1, "AtualizaSrv", "Atualizador DaldaLia") && Instalado();
+            return instalador.InstallService(ServicoExe, "AtualizaSrv", "Atualizador DaldaLia") && Instalado();
         }
 
         public static bool Desinstalar()
