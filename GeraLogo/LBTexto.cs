@@ -12,7 +12,6 @@ namespace GeraLogo
 
     protected override void OnMouseDown(MouseEventArgs e)
     {
-      var tTipoMousa = e.Button;
       base.OnMouseDown(e);
 
     }
