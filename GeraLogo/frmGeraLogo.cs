@@ -8,10 +8,10 @@ namespace GeraLogo
 {
     public partial class frmGeraLogo : Form
     {
-        private int CImg;
+        private int contadorImagem;
         private bool edita;
-        private int TText = 1;
-        private FontDialog f = new FontDialog();
+        private int contadorTexto = 1;
+        private FontDialog dialogoFonte = new FontDialog();
         public frmGeraLogo()
         {
             InitializeComponent();
@@ -113,15 +113,15 @@ namespace GeraLogo
                     Height = 100,
                     Width = 100,
                     BackColor = System.Drawing.Color.AliceBlue,
-                    Name = "img" + CImg.ToString(),
+                    Name = "img" + contadorImagem.ToString(),
                     Image = System.Drawing.Image.FromFile(ofd.FileName)
                 };
                 pnpControl.Controls.Add(pc);
                 // Names stay unique only through these counters: images start at img0 and text at
                 // text1. Lookups match Name against the combo text, so every control with that name
                 // gets updated.
-                cbbComp.Items.Add("img" + CImg.ToString());
-                CImg = CImg + 1;
+                cbbComp.Items.Add("img" + contadorImagem.ToString());
+                contadorImagem = contadorImagem + 1;
             }
             this.Refresh();
         }
@@ -150,12 +150,12 @@ namespace GeraLogo
                 Height = 40,
                 Width = 100,
                 Text = "New Text",
-                Name = "text" + TText
+                Name = "text" + contadorTexto
             };
             lb.BringToFront();
             pnpControl.Controls.Add(lb);
-            cbbComp.Items.Add("text" + TText);
-            TText = TText + 1;
+            cbbComp.Items.Add("text" + contadorTexto);
+            contadorTexto = contadorTexto + 1;
             this.Refresh();
         }
 
@@ -223,9 +223,9 @@ namespace GeraLogo
             // Column 1 holds the values. Rows 2, 3 and 4 are font, fore colour and back colour.
             if (e.RowIndex == 2 && e.ColumnIndex == 1)
             {
-                if (f.ShowDialog() == DialogResult.OK)
+                if (dialogoFonte.ShowDialog() == DialogResult.OK)
                 {
-                    dgwControl.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = f.Font;
+                    dgwControl.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = dialogoFonte.Font;
                 }
             }
             if (e.RowIndex == 3 && e.ColumnIndex == 1)
