@@ -11,7 +11,7 @@ namespace DaldaLia.Servicos
     public class Binarios
     {
         private static string pathConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia", "AtualizaSrv.conf");
-        private static string ServicoExe = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia");
+        private static string PastaServico = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PriteTo", "AtualizaDaldaLia");
 
         /// <summary>
         /// The result reflects only AtualizaSrv.exe; a failed winscp.exe copy is not reported.
