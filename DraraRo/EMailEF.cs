@@ -108,7 +108,7 @@ namespace DraraRo
 
 
         /// <summary>
-        /// Sends through System.Net.Mail rather than the EFMail client. Port 587 with SSL is fixed,
+        /// Sends through System.Net.Mail rather than the MailKit client. Port 587 with SSL is fixed,
         /// ignoring PortaSaida and SSL; returns "Enviado" on success and "" on failure, with the
         /// error appended to MensagemErro.
         /// </summary>
@@ -214,7 +214,7 @@ namespace DraraRo
         }
 
         /// <summary>
-        /// Sends through the EFMail SMTP client using the account's own port and SSL option. Only
+        /// Sends through the MailKit SMTP client using the account's own port and SSL option. Only
         /// SmtpCommandException is caught and returned as text; other failures propagate to the
         /// caller.
         /// </summary>

@@ -133,7 +133,7 @@ namespace DaldaLia.EMail
             return mensagem;
         }
         /// <summary>
-        /// Sends a fixed plain-text test message through EFMail. It returns "Enviado" on success or
+        /// Sends a fixed plain-text test message through MailKit. It returns "Enviado" on success or
         /// the server's message when an SMTP command is rejected. Other exceptions, such as
         /// connection or authentication failures, reach the caller.
         /// </summary>
