@@ -95,7 +95,7 @@ namespace DaldaLia.EMail
         public static string RecebeEmailOpcao2(EMailEF email)
         {
             string mensagem = string.Empty;
-            int aux = 0;
+            int quantidade = 0;
 
             using (Pop3Client client = new Pop3Client())
             {
@@ -105,14 +105,14 @@ namespace DaldaLia.EMail
                 // PassWord is used here as stored, without calling geraDescriptografia.
                 client.Authenticate(email.EmailRemtente, email.PassWord);
 
-                aux = client.Count;
+                quantidade = client.Count;
                 // The outer loop repeats the full pass 2000 times. Each pass refetches every
                 // message from the server, so the cost is 2000 times the mailbox size.
                 for (int j = 0; j < 2000; j++)
                 {
                     // POP message numbers are counted down from Count to 1, so index 1 is read
                     // last and its text is what gets returned.
-                    for (int i = aux; i > 0; i--)
+                    for (int i = quantidade; i > 0; i--)
                     {
 
                         MimeMessage message = client.GetMessage(i);
