@@ -517,7 +517,7 @@ namespace MiraVia.MySql
            
             bool result =  ExecutExcript(script);
             if (!result) return false;
-            if (result && trigger != "")
+            if (trigger != "")
                ExecutExcript(trigger);
             return result;
         }
